@@ -1,0 +1,15 @@
+using Abp.Dependency;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ralvavik.Belnetix.Views.Calendar
+{
+    [XamlCompilation(XamlCompilationOptions.Skip)]
+    public partial class CalendarURLModalView : ContentPage, IXamarinView, ITransientDependency
+    {
+        public CalendarURLModalView()
+        {
+            InitializeComponent();
+        }
+    }
+}
