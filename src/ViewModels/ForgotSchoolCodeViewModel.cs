@@ -5,7 +5,6 @@ using Ralvavik.Belnetix.Authorization.Accounts;
 using Ralvavik.Belnetix.Authorization.Accounts.Dto;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
-using Ralvavik.Belnetix.CrossCutting;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.ViewModels.Base;
 

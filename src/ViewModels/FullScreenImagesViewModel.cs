@@ -8,7 +8,6 @@ using MvvmHelpers;
 using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
-using Ralvavik.Belnetix.CrossCutting;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Common;
 using Ralvavik.Belnetix.PlusAccount;
@@ -150,7 +149,7 @@ namespace Ralvavik.Belnetix.ViewModels
 
                 // iOS asks for Photos permission and other platforms ask for storage write. If
                 // permission is refused, nothing is downloaded and no message is shown.
-                if (Device.RuntimePlatform == "iOS")
+                if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                 {
                     permissionResult =  await _permissionService.GetDevicePermissions(PermissionEnum.Photos);
                 }
@@ -184,9 +183,9 @@ namespace Ralvavik.Belnetix.ViewModels
             {
                 await UserDialogs.Instance.AlertAsync(L.Localize("SchoolHasDisabledDownloads"));
             }
-            else if (await UserDialogs.Instance.ConfirmAsync(L.Localize("YouNeedAPlusAccount"), confirmText: L.Localize("MoreInformation"), cancelText: L.Localize("Cancel")))
+            else if (await UserDialogs.Instance.ConfirmAsync(L.Localize("YouNeedAPlusAccount"), okText: L.Localize("MoreInformation"), cancelText: L.Localize("Cancel")))
             {
-                await ModalService.ShowModalAsync<MyPlusAccountModalView>();
+                await ModalService.ShowModalAsync<MyPlusAccountModalView>(null);
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Ralvavik.Belnetix.Commands;
-using Ralvavik.Belnetix.CrossCutting;
 using Ralvavik.Belnetix.Localization;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;

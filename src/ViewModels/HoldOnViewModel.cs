@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Ralvavik.Belnetix.Commands;
-using Ralvavik.Belnetix.CrossCutting;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Ralvavik.Belnetix.Views;
 
@@ -16,7 +15,7 @@ namespace Ralvavik.Belnetix.ViewModels
 
         public async Task GoToLinkGroup()
         {
-            await ModalService.ShowModalAsync<LinkChildView>();
+            await ModalService.ShowModalAsync<LinkChildView>(null);
         }
     }
 }

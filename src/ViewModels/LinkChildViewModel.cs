@@ -6,7 +6,6 @@ using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.CarerLink;
 using Ralvavik.Belnetix.CarerLink.Dto;
 using Ralvavik.Belnetix.Core.Threading;
-using Ralvavik.Belnetix.CrossCutting;
 using Ralvavik.Belnetix.Services.Account;
 using Ralvavik.Belnetix.Services.Mixpanel;
 using Ralvavik.Belnetix.ViewModels.Base;

@@ -343,7 +343,7 @@ namespace Ralvavik.Belnetix.ViewModels
                 return;
             }
 
-            if (Device.RuntimePlatform == "Android")
+            if (Xamarin.Forms.Device.RuntimePlatform == "Android")
             {
                 var cropModalView = new Ralvavik.Belnetix.Controls.CropView(photo.Path, OnCropCompleted, L.Localize("Ok"), L.Localize("Rotate"),
                     L.Localize("Cancel"));
@@ -406,7 +406,7 @@ namespace Ralvavik.Belnetix.ViewModels
                 return;
             }
 
-            var hasPermissions = Device.RuntimePlatform == "iOS"
+            var hasPermissions = Xamarin.Forms.Device.RuntimePlatform == "iOS"
                 ? await _permissionService.GetDevicePermissions(PermissionEnum.Photos)
                 : await _permissionService.GetDevicePermissions(PermissionEnum.StorageRead);
             if (!hasPermissions)
@@ -618,7 +618,7 @@ namespace Ralvavik.Belnetix.ViewModels
                     await UserConfigurationManager.GetIfNeedsAsync();
 
                     NavigationService.ResetNavigationMenuItems();
-                    await NavigationService.SetMainPage<MainView>(withInitialization: true);
+                    await NavigationService.SetMainPage<MainView>();
                 }
             });
         }

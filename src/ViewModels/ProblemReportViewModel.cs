@@ -216,7 +216,7 @@ namespace Ralvavik.Belnetix.ViewModels
 
             // iOS asks for photo-library access and other platforms for storage read access.
             // Without it the picker is not opened.
-            if (Device.RuntimePlatform == Device.iOS)
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
                 result = await _permissionService
                     .GetDevicePermissions(PermissionEnum.Photos);

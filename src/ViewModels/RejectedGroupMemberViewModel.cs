@@ -49,7 +49,7 @@ namespace Ralvavik.Belnetix.ViewModels
         public async Task GoToLinkGroup()
         {
             // Reopens the link screen modally so another code can be entered.
-            await ModalService.ShowModalAsync<LinkChildView>();
+            await ModalService.ShowModalAsync<LinkChildView>(null);
         }
     }
 }

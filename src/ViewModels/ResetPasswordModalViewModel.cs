@@ -154,7 +154,7 @@ namespace Ralvavik.Belnetix.ViewModels
             _accountService.AbpAuthenticateModel.UserNameOrEmailAddress = result.EmailAddress;
             _accountService.AbpAuthenticateModel.TenantId = result.TenantId;
             _accountService.AbpAuthenticateModel.Password = NewPassword;
-            return _accountService.LoginUserAsync(showProgress: false, forceRelogin: false);
+            return _accountService.LoginUserAsync();
         }
     }
 }

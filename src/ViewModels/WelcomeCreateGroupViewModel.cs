@@ -15,7 +15,7 @@ namespace Ralvavik.Belnetix.ViewModels
 
         public async Task GoToCreateGroup()
         {
-            await NavigationService.SetDetailPageAsync(typeof(CreateGroupView), addToXamarinNavigationStack: true);
+            await NavigationService.SetDetailPageAsync(typeof(CreateGroupView), null, true);
         }
      
     }

@@ -83,9 +83,9 @@ namespace Ralvavik.Belnetix.ViewModels
                 var grantedPermissions = _applicationContext.Configuration.Auth.GrantedPermissions;
                 // First() throws when the user has no authorized menu items left after
                 // desktop-only entries are hidden.
-                var firstMenu = _menuProvider.GetAuthorizedMenuItems(grantedPermissions, hideDesktopOnly: true).First();
+                var firstMenu = _menuProvider.GetAuthorizedMenuItems(grantedPermissions, true).First();
                 _accountService.MenuChanged();
-                return NavigationService.SetDetailPageAsync(firstMenu.ViewType, addToXamarinNavigationStack: true);
+                return NavigationService.SetDetailPageAsync(firstMenu.ViewType, null, true);
             });
         }
     }

@@ -1,5 +1,4 @@
 using Abp.Configuration;
-using Ralvavik.Belnetix.Configuration;
 using Ralvavik.Belnetix.Extensions;
 using Ralvavik.Belnetix.Models.Tenants;
 using Ralvavik.Belnetix.ViewModels;

@@ -1,4 +1,3 @@
-using Ralvavik.Belnetix.Configuration;
 using Xamarin.Forms.Xaml;
 using Abp.Configuration;
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms.Xaml;
 using Ralvavik.Belnetix.Extensions;
 using Abp.Configuration;
-using Ralvavik.Belnetix.Configuration;
 
 namespace Ralvavik.Belnetix.Views
 {

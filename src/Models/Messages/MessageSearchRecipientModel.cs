@@ -26,8 +26,8 @@ namespace Ralvavik.Belnetix.Models.Messages
         /// Split per platform so iOS and the other platforms can bind separate controls; at most
         /// one is true.
         /// </summary>
-        public bool ProfilePictureVisibleApple => HasProfilePicture && Device.RuntimePlatform == Device.iOS;
-        public bool ProfilePictureVisibleNotApple => HasProfilePicture && Device.RuntimePlatform != Device.iOS;
+        public bool ProfilePictureVisibleApple => HasProfilePicture && Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS;
+        public bool ProfilePictureVisibleNotApple => HasProfilePicture && Xamarin.Forms.Device.RuntimePlatform != Xamarin.Forms.Device.iOS;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

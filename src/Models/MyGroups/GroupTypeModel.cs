@@ -1,5 +1,4 @@
 using Abp.Application.Services.Dto;
-using Ralvavik.Belnetix.Dto.MyGroups;
 using Abp.AutoMapper;
 using Ralvavik.Belnetix.Localization;
 

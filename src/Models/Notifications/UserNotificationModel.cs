@@ -17,7 +17,7 @@ namespace Ralvavik.Belnetix.Models.Notifications
         /// Computed on every read and never raised, so the text changes only when a view reads it
         /// again.
         /// </summary>
-        public string TimeAgo => Ralvavik.Belnetix.Localization.TimeAgo.GetTimeAgo(CreationTime);
+        public string TimeAgo => Ralvavik.Belnetix.Helpers.MomentHelper.FromNow(CreationTime, false);
 
 
         public bool IsUnread => State == UserNotificationState.Unread;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Timeline.Dto;
-using Ralvavik.Belnetix.Users.Dto;
 
 namespace Ralvavik.Belnetix.Models.Timeline
 {

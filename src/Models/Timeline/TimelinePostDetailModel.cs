@@ -2,7 +2,6 @@ using MvvmHelpers;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Ralvavik.Belnetix.Common;
 using Ralvavik.Belnetix.Helpers;
 using Abp.AutoMapper;
 using Ralvavik.Belnetix.Timeline.Dto;

@@ -1,7 +1,5 @@
 using DLToolkit.Forms.Controls;
 using FFImageLoading.Forms;
-using Ralvavik.Belnetix.Common;
-using Ralvavik.Belnetix.Common.Constants;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Timeline.Dto;
@@ -156,7 +154,7 @@ namespace Ralvavik.Belnetix.Models.Timeline
         {
             get
             {
-                if (Device.Idiom == TargetIdiom.Phone)
+                if (Xamarin.Forms.Device.Idiom == TargetIdiom.Phone)
                 {
                     if (Content != null && Content.Length > 400)
                     {
@@ -168,7 +166,7 @@ namespace Ralvavik.Belnetix.Models.Timeline
                         else return Content.Remove(lastSpace) + "...";
                     }
                 }
-                if (Device.Idiom == TargetIdiom.Tablet)
+                if (Xamarin.Forms.Device.Idiom == TargetIdiom.Tablet)
                 {
                     if (Content != null && Content.Length > 1200)
                     {

@@ -2,7 +2,6 @@ using Abp.AutoMapper;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Timeline.Dto;
 using Abp.Application.Services;
-using Ralvavik.Belnetix.Attachments.Dto;
 using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Authorization;

@@ -11,13 +11,11 @@ using Ralvavik.Belnetix.ApiClient.Models;
 using Ralvavik.Belnetix.Authorization.Accounts;
 using Ralvavik.Belnetix.Authorization.Accounts.Dto;
 using Ralvavik.Belnetix.Core;
-using Ralvavik.Belnetix.Core.Logging;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Extensions;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Moo;
-using Ralvavik.Belnetix.Services.Apps;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Xamarin.Forms;
@@ -75,7 +73,7 @@ namespace Ralvavik.Belnetix.Services.Account
                 {
                     // On iOS the spinner is hidden once the login page is presented, and
                     // OnAuthCompleted shows it again. Elsewhere it stays up until Completed fires.
-                    if (Device.RuntimePlatform == Device.iOS)
+                    if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
                     {
                         UserDialogs.Instance.HideLoading();
                     }
@@ -103,7 +101,7 @@ namespace Ralvavik.Belnetix.Services.Account
 
         private async Task OnAuthCompleted(Uri url)
         {
-            if (Device.RuntimePlatform == Device.iOS)
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
                 UserDialogs.Instance.ShowLoading(L.Localize("LoadWithThreeDot"));
             }

@@ -235,7 +235,7 @@ namespace Ralvavik.Belnetix.ViewModels.AbsenceReporter
                     return Task.CompletedTask;
                 },
                 null,
-                finalAction: () =>
+                finallyAction: () =>
                 {
                     // Both flags are reset here so later refreshes and switches are handled again.
                     IsRefreshing = false;

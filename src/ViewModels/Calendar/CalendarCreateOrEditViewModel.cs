@@ -15,7 +15,6 @@ using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Calendar;
 using Ralvavik.Belnetix.Models.Common;
 using Ralvavik.Belnetix.Models.NavigationMenu;
-using Ralvavik.Belnetix.Models.NavigationMenu.Base;
 using Ralvavik.Belnetix.UI;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Ralvavik.Belnetix.Validations;
@@ -263,8 +262,7 @@ namespace Ralvavik.Belnetix.ViewModels.Calendar
                             ? L.Localize("CalendarItemSuccessfullyEdited")
                             : L.Localize("CalendarItemSuccessfullyCreated"));
 
-                        return NavigationService.SetDetailPageAsync(typeof(CalendarListView), null,
-                            addToNavStackPage: false, disableBackButton: true);
+                        return NavigationService.SetDetailPageAsync(typeof(CalendarListView));
                     });
             });
         }
@@ -359,8 +357,7 @@ namespace Ralvavik.Belnetix.ViewModels.Calendar
             await SetBusyAsync(() =>
             {
                 return WebRequestExecuter.Execute(() => _eventEditAppService.DeleteEvent(new EntityDto<long>(EventModel.Id.GetValueOrDefault())),
-                    () => NavigationService.SetDetailPageAsync(typeof(CalendarListView), null,
-                        addToNavStackPage: false, disableBackButton: true));
+                    () => NavigationService.SetDetailPageAsync(typeof(CalendarListView)));
             });
         }
 

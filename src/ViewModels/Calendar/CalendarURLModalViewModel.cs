@@ -58,7 +58,7 @@ namespace Ralvavik.Belnetix.ViewModels.Calendar
                     // Copy the url to the clipboard and show a message to the user
                     await Clipboard.SetTextAsync(result);
                     UserDialogs.Instance.Toast(L.Localize("CopiedUrlToClipboard"));
-                }, ignoreBusyState: true));
+                }));
         }
         
         private async Task GoBack()

@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Links;
-using Ralvavik.Belnetix.Links.Dto;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Links;
 using Ralvavik.Belnetix.UI;

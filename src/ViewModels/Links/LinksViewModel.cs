@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Ralvavik.Belnetix.Application.Utilities;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Links;

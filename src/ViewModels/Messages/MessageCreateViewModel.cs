@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Abp.Application.Services.Dto;
 using Acr.UserDialogs;
-using AsyncAwaitBestPractices;
 using FFImageLoading.Forms;
 using MvvmHelpers;
 using Plugin.Media.Abstractions;
@@ -296,7 +295,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                             }
 
                             return Task.CompletedTask;
-                        }, showError: false);
+                        }, showErrorsDialogs: false);
                     }
                     // This is only reached for a new message, because the edit branch returns
                     // earlier.
@@ -365,7 +364,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
             await SetBusyAsync(async () =>
             {
                 // Errors are not shown.
-                await WebRequestExecuter.Execute(() => _messageEditAppService.DeleteMessage(new EntityDto<long>(Id.Value)), showError: false);
+                await WebRequestExecuter.Execute(() => _messageEditAppService.DeleteMessage(new EntityDto<long>(Id.Value)), showErrorsDialogs: false);
                 await NavigationService.SetDetailPageAsync(typeof(MessageListView), null);
             });
         }
@@ -399,7 +398,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                     RaisePropertyChanged(() => Recipients);
                     RaisePropertyChanged(() => HasRecipients);
                     return Task.CompletedTask;
-                }, showError: false);
+                }, showErrorsDialogs: false);
             }, L.Localize("AddingNewRecipients"), () => { RaisePropertyChanged(() => IsSaveEnabled); });
         }
 
@@ -470,7 +469,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
             bool result;
 
             //specific device check
-            if (Device.RuntimePlatform == "iOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
             {
                 result = await _permissionService.GetDevicePermissions(PermissionEnum.Photos);
             }

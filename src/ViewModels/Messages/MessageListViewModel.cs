@@ -164,7 +164,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                 }
                 return Task.CompletedTask;
             },
-            finallyCall: () =>
+            finallyAction: () =>
             {
                 // Both flags are cleared after every call, successful or not, so ItemAppearing can
                 // request the next page again.

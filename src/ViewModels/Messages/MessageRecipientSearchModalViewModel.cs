@@ -115,7 +115,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                         RaisePropertyChanged(() => HasSearchRecipients);
 
                         return Task.CompletedTask;
-                    }, null, null, suppressErrors: true);
+                    }, null, null, showErrorsDialogs: false);
             }
 
             return Task.CompletedTask;

@@ -8,7 +8,6 @@ using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Groups;
 using Ralvavik.Belnetix.Groups.Dto;
 using Ralvavik.Belnetix.Localization;
-using Ralvavik.Belnetix.Tracking;
 using Ralvavik.Belnetix.ViewModels.Base;
 
 namespace Ralvavik.Belnetix.ViewModels.MyGroups

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Groups.Dto;
@@ -191,7 +192,7 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
                     {
                         await NavigationService.SetDetailPageAsync(typeof(MyGroupDetailView), result.Id, true);
                     }
-                }, addExceptionHandling: true);
+                }, showErrorsDialogs: true);
             });
         }
 

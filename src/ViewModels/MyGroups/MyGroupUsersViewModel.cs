@@ -153,7 +153,7 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
             // The flag is cleared even when there are no carers and no navigation happens.
             _initialized = false;
             // A student with no carer names opens nothing.
-            return user.CarerNames.Any() ? NavigationService.SetDetailPageAsync<MyGroupCarersView>(user) : Task.CompletedTask;
+            return user.CarerNames.Any() ? NavigationService.SetDetailPageAsync(typeof(MyGroupCarersView), user, true) : Task.CompletedTask;
         }
 
         private async Task GoToStudentRoles(TeacherGroupsStudentsOutputDto student)
@@ -162,7 +162,7 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
             // over.
             var user = new GroupUserDto { FullName = student.FullName, Id = student.Id };
 
-            await NavigationService.SetDetailPageAsync<MyGroupUserRolesView>(new MyGroupUserRolesDto { User = user, GroupId = _groupId, IsClassGroup = _isClassGroup }, protectPage: true);
+            await NavigationService.SetDetailPageAsync(typeof(MyGroupUserRolesView), new MyGroupUserRolesDto { User = user, GroupId = _groupId, IsClassGroup = _isClassGroup }, true);
         }
 
         private async Task GoToUserRoles(GroupUserDto user)
@@ -175,7 +175,7 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
                 return;
             }
 
-            await NavigationService.SetDetailPageAsync<MyGroupUserRolesView>(new MyGroupUserRolesDto { User = user, GroupId = _groupId, IsClassGroup = _isClassGroup }, protectPage: true);
+            await NavigationService.SetDetailPageAsync(typeof(MyGroupUserRolesView), new MyGroupUserRolesDto { User = user, GroupId = _groupId, IsClassGroup = _isClassGroup }, true);
         }
 
         private ICommand _goToUserCarersCommand;

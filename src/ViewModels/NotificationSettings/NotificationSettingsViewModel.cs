@@ -13,7 +13,6 @@ using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Notifications;
 using Ralvavik.Belnetix.Notifications;
 using Ralvavik.Belnetix.Notifications.Dto;
-using Ralvavik.Belnetix.Tracking;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Ralvavik.Belnetix.Views.NotificationSettings;
 

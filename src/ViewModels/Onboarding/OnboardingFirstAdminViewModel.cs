@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
-using Ralvavik.Belnetix.Core.BaseDomain;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Onboarding;

@@ -9,7 +9,6 @@ using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.CarerLink.Dto;
-using Ralvavik.Belnetix.Core.BaseDomain;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Services.Account;
 using Ralvavik.Belnetix.Services.Storage;

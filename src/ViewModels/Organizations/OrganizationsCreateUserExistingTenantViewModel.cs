@@ -161,7 +161,7 @@ namespace Ralvavik.Belnetix.ViewModels.Organizations
                     {
                         // Tracking is not awaited, so an analytics failure cannot hold up or undo
                         // the success panel.
-                        _ = _mixpanelService.TrackAsync("Account created", result.UserId, new { Confirmed = true, UserType = "Staff", RecordTime = DateTime.Now.ToString(), IsParent = false });
+                        _mixpanelService.TrackAsync("Account created", result.UserId, new { Confirmed = true, UserType = "Staff", RecordTime = DateTime.Now.ToString(), IsParent = false });
 
                         // On a failed request these stay unchanged and the form remains visible.
                         ShowAccountRegisterStackLayout = false;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Abp.Application.Services.Dto;
 using Abp.Timing;
 using Acr.UserDialogs;
-using AsyncAwaitBestPractices;
 using FFImageLoading.Forms;
 using MvvmHelpers;
 using Plugin.Media;
@@ -928,7 +927,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
             bool result;
             // iOS asks for photo-library access, while other platforms ask for storage write
             // access. Without it the picker is not opened.
-            if (Device.RuntimePlatform == Device.iOS)
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
                 result = await _permissionService.GetDevicePermissions(PermissionEnum.Photos);
             }

@@ -16,7 +16,6 @@ using Ralvavik.Belnetix.Constants.Enums;
 using Ralvavik.Belnetix.Controls;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Helpers;
-using Ralvavik.Belnetix.Http.ErrorModels;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Timeline;
 using Ralvavik.Belnetix.ApiClient;

@@ -20,14 +20,12 @@ using Ralvavik.Belnetix.FlashMessages.Dto;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Common;
-using Ralvavik.Belnetix.Models.Groups;
 using Ralvavik.Belnetix.Models.Timeline;
 using Ralvavik.Belnetix.Services.Mixpanel;
 using Ralvavik.Belnetix.Services.Modal;
 using Ralvavik.Belnetix.Services.Storage;
 using Ralvavik.Belnetix.Services.Timeline;
 using Ralvavik.Belnetix.Services.Navigation;
-using Ralvavik.Belnetix.Services.Settings;
 using Ralvavik.Belnetix.Timeline;
 using Ralvavik.Belnetix.Timeline.Dto;
 using Ralvavik.Belnetix.ViewModels.Base;
@@ -897,7 +895,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                     // The full post is fetched first, so the edit page gets the detail model
                     // rather than the list item.
                     return NavigationService.SetDetailPageAsync(typeof(PostCreateView), model);
-                }, shouldShowToastErrorMessage: true);
+                }, showErrorsDialogs: true);
             });
         }
 

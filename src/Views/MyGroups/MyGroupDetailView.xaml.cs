@@ -1,9 +1,6 @@
-using Ralvavik.Belnetix.Configuration;
 using Ralvavik.Belnetix.Controls;
-using Ralvavik.Belnetix.Dto.Groups;
 using Ralvavik.Belnetix.Extensions;
 using Ralvavik.Belnetix.ViewModels.MyGroups;
-using Ralvavik.Belnetix.Controls.GroupCode;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

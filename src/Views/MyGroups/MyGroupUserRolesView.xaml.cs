@@ -1,4 +1,3 @@
-using Ralvavik.Belnetix.ViewModels.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Ralvavik.Belnetix.Extensions;

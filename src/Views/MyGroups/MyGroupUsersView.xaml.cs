@@ -1,6 +1,4 @@
-using Ralvavik.Belnetix.ViewModels.Users;
 using Xamarin.Forms.Xaml;
-using Ralvavik.Belnetix.Models.Groups;
 
 namespace Ralvavik.Belnetix.Views.MyGroups
 {

@@ -1,7 +1,6 @@
 using Ralvavik.Belnetix.ViewModels.MyGroups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Ralvavik.Belnetix.Models.Groups;
 using Ralvavik.Belnetix.Services;
 using Xamarin.Essentials;
 

@@ -1,0 +1,46 @@
+using System.Threading.Tasks;
+using Ralvavik.Belnetix.ApiClient;
+using Ralvavik.Belnetix.Core;
+using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Core.Threading;
+using Ralvavik.Belnetix.Services.Navigation;
+using Ralvavik.Belnetix.Services.Storage;
+using Xamarin.Forms;
+
+namespace Ralvavik.Belnetix
+{
+    /// <summary>
+    /// The Forms application the phone's project creates. On start it takes up the stored session
+    /// and shows the main page, or the login page when there is none.
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>The screen's width in device-independent units; the phone's project sets it.</summary>
+        public static double ScreenWidth { get; set; }
+
+        public App()
+        {
+            InitializeComponent();
+            ApplicationBootstrapper.InitializeIfNeeds<BelnetixMobileModule>();
+        }
+
+        protected override async void OnStart()
+        {
+            await StartAsync();
+        }
+
+        public async Task StartAsync()
+        {
+            var dataStorageService = DependencyResolver.Resolve<IDataStorageService>();
+            DependencyResolver.Resolve<IAccessTokenManager>().AuthenticateResult = dataStorageService.RetrieveAuthenticateResult();
+            var loginInfo = dataStorageService.RetrieveLoginInfo();
+            if (loginInfo != null)
+            {
+                DependencyResolver.Resolve<IApplicationContext>().Load(loginInfo);
+            }
+
+            await WebRequestExecuter.Execute(UserConfigurationManager.GetAsync);
+            await DependencyResolver.Resolve<INavigationService>().InitializeAsync();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ralvavik.Belnetix.FlashMessages.Dto
+{
+    public class FlashMessageDto
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ralvavik.Belnetix.OrganizationUnits.Dto
+{
+    public class OrganizationUnitDto
+    {
+    }
+}

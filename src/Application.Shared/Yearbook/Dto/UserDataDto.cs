@@ -1,0 +1,7 @@
+namespace Ralvavik.Belnetix.Yearbook.Dto
+{
+    public class UserDataDto
+    {
+        public string AccessToken { get; set; }
+    }
+}

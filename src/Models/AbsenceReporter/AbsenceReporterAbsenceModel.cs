@@ -1,0 +1,10 @@
+using Abp.AutoMapper;
+using Ralvavik.Belnetix.AbsenceReporter.Dto;
+
+namespace Ralvavik.Belnetix.Models.AbsenceReporter
+{
+    [AutoMapFrom(typeof(AbsenceReporterAbsenceDto))]
+    public class AbsenceReporterAbsenceModel : AbsenceReporterAbsenceDto
+    {
+    }
+}

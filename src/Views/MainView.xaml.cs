@@ -1,0 +1,34 @@
+using System.Linq;
+using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Extensions;
+using Ralvavik.Belnetix.ViewModels;
+using Xamarin.Forms.Xaml;
+
+namespace Ralvavik.Belnetix.Views
+{
+    /// <summary>
+    /// Main page: the side menu and the detail page of the chosen menu item.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainView : IXamarinView
+    {
+        public MainView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// On the first appearance the placeholder detail is replaced by the first main menu item,
+        /// and the group badge data is loaded for the menu.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (Detail == StartDetail && BindingContext is MainViewModel viewModel)
+            {
+                viewModel.MenuItemSelectedCommand.Execute(viewModel.MainMenuItems.First());
+                DependencyResolver.Resolve<InitialViewModel>().LoadGroupBadgeCountAsync().SafeFireAndForgetWithErrorTracking();
+            }
+        }
+    }
+}

@@ -1,0 +1,545 @@
+// Stand-in for the phone's renderer: prints the page on top as lines of text and takes typed
+// commands (tap, type, pick, menu, back, link, show, quit). Dialogs of the UserDialogs stand-in
+// read their answer as the next typed line.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace StandIn.Platform
+{
+    public class TextScreen
+    {
+        private readonly TextReader _input;
+        private readonly TextWriter _screen;
+        private TextWriter _output;
+        private readonly List<(Element Element, string Text)> _tappable = new List<(Element, string)>();
+        private readonly List<(object List, object Item, View Row)> _rows = new List<(object, object, View)>();
+        private TaskCompletionSource<string> _answer;
+
+        public TextScreen(TextReader input, TextWriter output)
+        {
+            _input = input;
+            _screen = _output = output;
+            Screen.Print = line => _screen.WriteLine(line);
+            Screen.Ask = prompt =>
+            {
+                _screen.WriteLine(prompt);
+                _answer = new TaskCompletionSource<string>();
+                return _answer.Task;
+            };
+        }
+
+        /// <summary>Reads lines until "quit" or the end of the input; the page is printed after each.</summary>
+        public async Task RunAsync()
+        {
+            while (true)
+            {
+                await WaitForQuietAsync();
+                if (_answer == null)
+                {
+                    Show();
+                }
+
+                var line = await Task.Run(() => _input.ReadLine());
+                if (line == null || line.Trim() == "quit")
+                {
+                    return;
+                }
+
+                _output.WriteLine("> " + line);
+                if (_answer != null)
+                {
+                    var answer = _answer;
+                    _answer = null;
+                    answer.SetResult(line);
+                    continue;
+                }
+
+                try
+                {
+                    await HandleAsync(line.Trim());
+                }
+                catch (Exception exception)
+                {
+                    _output.WriteLine("[error] " + exception.Message);
+                }
+            }
+        }
+
+        private static async Task WaitForQuietAsync()
+        {
+            var loop = MainLoop.Current;
+            do
+            {
+                await Task.Delay(100);
+            }
+            while (loop != null && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400)));
+        }
+
+        private async Task HandleAsync(string line)
+        {
+            var verb = line.Split(' ')[0];
+            var rest = line.Substring(verb.Length).Trim();
+            switch (verb)
+            {
+                case "show":
+                    break;
+                case "tap":
+                    Tap(rest);
+                    break;
+                case "type":
+                    Type(rest);
+                    break;
+                case "pick":
+                    Pick(int.Parse(rest));
+                    break;
+                case "menu":
+                    var master = FindMasterDetail();
+                    if (master != null)
+                    {
+                        master.IsPresented = true;
+                    }
+
+                    break;
+                case "back":
+                    await BackAsync();
+                    break;
+                case "link":
+                    Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
+                    break;
+                default:
+                    _output.WriteLine("Commands: tap <text>, type <placeholder or name> <text>, pick <row>, menu, back, link <url>, show, quit");
+                    break;
+            }
+        }
+
+        private static Page _shownRoot;
+        private static Page _shownPage;
+
+        /// <summary>
+        /// The page the user sees: the top modal, else the main page's current page. As the
+        /// renderer would, it tells a page that it appears or disappears when that changes.
+        /// </summary>
+        public static Page TopPage()
+        {
+            var main = Application.Current.MainPage;
+            var root = main?.Navigation.ModalStack.LastOrDefault() ?? main;
+            var page = Current(root);
+            if (root != _shownRoot)
+            {
+                _shownRoot?.SendDisappearing();
+                _shownRoot = root;
+                root?.SendAppearing();
+            }
+
+            if (page != _shownPage)
+            {
+                _shownPage?.SendDisappearing();
+                _shownPage = page;
+                page?.SendAppearing();
+            }
+
+            return page;
+        }
+
+        private static Page Current(Page page)
+        {
+            switch (page)
+            {
+                case NavigationPage navigationPage:
+                    return Current(navigationPage.CurrentPage);
+                case MasterDetailPage masterDetailPage:
+                    return masterDetailPage.IsPresented ? Current(masterDetailPage.Master) : Current(masterDetailPage.Detail);
+                default:
+                    return page;
+            }
+        }
+
+        private static MasterDetailPage FindMasterDetail()
+        {
+            var page = Application.Current.MainPage;
+            while (page is NavigationPage navigationPage)
+            {
+                page = navigationPage.CurrentPage;
+            }
+
+            return page as MasterDetailPage;
+        }
+
+        public void Show()
+        {
+            Render(_screen);
+        }
+
+        /// <summary>Prints the page to the writer and notes what can be tapped and picked.</summary>
+        private void Render(TextWriter writer)
+        {
+            _output = writer;
+            _tappable.Clear();
+            _rows.Clear();
+            var page = TopPage();
+            if (page == null)
+            {
+                return;
+            }
+
+            _output.WriteLine("==== " + (page.Title ?? page.GetType().Name) + " (" + page.GetType().Name + ")");
+            foreach (var item in page.ToolbarItems)
+            {
+                _output.WriteLine("[toolbar " + item.Text + "]");
+                _tappable.Add((item, item.Text));
+            }
+
+            if (page is ContentPage contentPage)
+            {
+                Print(contentPage.Content, "");
+            }
+
+            _output.WriteLine("====");
+        }
+
+        private void Print(View view, string indent)
+        {
+            if (view == null || !view.IsVisible)
+            {
+                return;
+            }
+
+            var text = Describe(view);
+            if (text != null)
+            {
+                _output.WriteLine(indent + text);
+            }
+
+            if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                _tappable.Add((view, FirstText(view)));
+            }
+
+            switch (view)
+            {
+                case ListView listView:
+                    PrintRows(listView, listView.ItemsSource, listView.ItemTemplate, listView.IsGroupingEnabled, indent);
+                    return;
+                case ItemsView itemsView:
+                    PrintRows(itemsView, itemsView.ItemsSource, itemsView.ItemTemplate, (itemsView as GroupableItemsView)?.IsGrouped ?? false, indent);
+                    return;
+            }
+
+            var layoutItems = view is Layout<View> layout ? layout.Children.ToList()
+                : view is ScrollView scrollView ? new List<View> { scrollView.Content }
+                : view is ContentView contentView ? new List<View> { contentView.Content }
+                : new List<View>();
+            foreach (var child in layoutItems)
+            {
+                Print(child, indent + "  ");
+            }
+        }
+
+        private void PrintRows(object list, IEnumerable items, DataTemplate template, bool grouped, string indent)
+        {
+            if (items == null)
+            {
+                return;
+            }
+
+            foreach (var item in items)
+            {
+                if (grouped && item is IEnumerable group && !(item is string))
+                {
+                    _output.WriteLine(indent + "-- " + item);
+                    foreach (var inner in group)
+                    {
+                        PrintRow(list, inner, template, indent);
+                    }
+                }
+                else
+                {
+                    PrintRow(list, item, template, indent);
+                }
+            }
+        }
+
+        private void PrintRow(object list, object item, DataTemplate template, string indent)
+        {
+            if (template is DataTemplateSelector selector)
+            {
+                template = selector.SelectTemplate(item, list as BindableObject);
+            }
+
+            var content = template?.CreateContent();
+            var row = content is ViewCell cell ? cell.View : content as View;
+            if (content is TextCell textCell)
+            {
+                textCell.BindingContext = item;
+                row = new Label { Text = textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " | " + textCell.Detail) };
+            }
+
+            if (row != null)
+            {
+                row.BindingContext = item;
+            }
+
+            _rows.Add((list, item, row));
+            var texts = new List<string>();
+            Collect(row, texts);
+            _output.WriteLine(indent + "#" + _rows.Count + " " + (row == null ? item?.ToString() : string.Join(" | ", texts)));
+        }
+
+        private void Collect(View view, List<string> texts)
+        {
+            if (view == null || !view.IsVisible)
+            {
+                return;
+            }
+
+            var text = Describe(view);
+            if (!string.IsNullOrWhiteSpace(text))
+            {
+                texts.Add(text);
+            }
+
+            if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && FirstText(view) != null)
+            {
+                _tappable.Add((view, FirstText(view)));
+            }
+
+            var children = view is Layout<View> layout ? layout.Children : view is ContentView contentView ? new List<View> { contentView.Content } : view is ScrollView scrollView ? new List<View> { scrollView.Content } : new List<View>();
+            foreach (var child in children)
+            {
+                Collect(child, texts);
+            }
+        }
+
+        private string Describe(View view)
+        {
+            switch (view)
+            {
+                case Label label:
+                    return string.IsNullOrEmpty(label.Text) ? label.FormattedText?.ToString() : label.Text;
+                case Button button:
+                    _tappable.Add((button, button.Text));
+                    return "[button " + button.Text + (button.IsEnabled ? "" : " (disabled)") + "]";
+                case Entry entry:
+                    return "[entry " + Name(entry, entry.Placeholder) + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) + "]";
+                case Editor editor:
+                    return "[editor " + Name(editor, editor.Placeholder) + ": " + editor.Text + "]";
+                case SearchBar searchBar:
+                    return "[search " + Name(searchBar, searchBar.Placeholder) + ": " + searchBar.Text + "]";
+                case Switch toggle:
+                    return "[switch " + Name(toggle, null) + ": " + (toggle.IsToggled ? "on" : "off") + "]";
+                case CheckBox checkBox:
+                    return "[checkbox " + Name(checkBox, null) + ": " + (checkBox.IsChecked ? "on" : "off") + "]";
+                case Picker picker:
+                    return "[picker " + Name(picker, picker.Title) + ": " + picker.SelectedItem + " of " + string.Join(", ", picker.Items) + "]";
+                case DatePicker datePicker:
+                    return "[date " + Name(datePicker, null) + ": " + datePicker.Date.ToString("yyyy-MM-dd") + "]";
+                case TimePicker timePicker:
+                    return "[time " + Name(timePicker, null) + ": " + timePicker.Time + "]";
+                case Image image when image.Source != null:
+                    return "[image]";
+                default:
+                    return null;
+            }
+        }
+
+        private static string Name(Element element, string placeholder)
+        {
+            return string.IsNullOrEmpty(placeholder) ? element.StyleId ?? "" : placeholder;
+        }
+
+        private string FirstText(View view)
+        {
+            if (view is Label label)
+            {
+                return label.Text;
+            }
+
+            if (view is Layout<View> layout)
+            {
+                foreach (var child in layout.Children.OfType<Label>())
+                {
+                    return child.Text;
+                }
+            }
+
+            return null;
+        }
+
+        private void Tap(string text)
+        {
+            Render(TextWriter.Null);
+            var match = _tappable.FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (match.Element == null)
+            {
+                match = _tappable.FirstOrDefault(t => t.Text != null && t.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase));
+            }
+
+            switch (match.Element)
+            {
+                case Button button when button.IsEnabled:
+                    button.SendClicked();
+                    break;
+                case ToolbarItem item:
+                    ((IMenuItemController)item).Activate();
+                    break;
+                case View view:
+                    foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    {
+                        if (gesture.Command?.CanExecute(gesture.CommandParameter) ?? false)
+                        {
+                            gesture.Command.Execute(gesture.CommandParameter);
+                        }
+                    }
+
+                    break;
+                default:
+                    _output.WriteLine("Nothing enabled to tap: " + text);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Sets an entry, editor, search bar, picker, date, time, switch or check box found by its
+        /// placeholder, title or x:Name.
+        /// </summary>
+        private void Type(string rest)
+        {
+            var page = TopPage();
+            var all = Descendants(page).ToList();
+            View target = null;
+            var value = rest;
+            foreach (var view in all.Where(v => v.IsVisible))
+            {
+                var name = view is Entry e ? e.Placeholder : view is Editor ed ? ed.Placeholder : view is SearchBar sb ? sb.Placeholder : view is Picker p ? p.Title : null;
+                foreach (var key in new[] { name, view.StyleId }.Where(k => !string.IsNullOrEmpty(k)))
+                {
+                    if (rest.StartsWith(key + " ", StringComparison.OrdinalIgnoreCase) || rest.Equals(key, StringComparison.OrdinalIgnoreCase))
+                    {
+                        target = view;
+                        value = rest.Substring(key.Length).Trim();
+                        break;
+                    }
+                }
+
+                if (target != null)
+                {
+                    break;
+                }
+            }
+
+            if (target != null)
+            {
+                // The field gets the focus while it is typed in, as on the phone.
+                ((IVisualElementController)target).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            }
+
+            switch (target)
+            {
+                case Entry entry:
+                    entry.Text = value;
+                    entry.SendCompleted();
+                    break;
+                case Editor editor:
+                    editor.Text = value;
+                    break;
+                case SearchBar searchBar:
+                    searchBar.Text = value;
+                    searchBar.OnSearchButtonPressed();
+                    break;
+                case Picker picker:
+                    picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i.Equals(value, StringComparison.OrdinalIgnoreCase)) ?? value);
+                    break;
+                case DatePicker datePicker:
+                    datePicker.Date = DateTime.Parse(value);
+                    break;
+                case TimePicker timePicker:
+                    timePicker.Time = TimeSpan.Parse(value);
+                    break;
+                case Switch toggle:
+                    toggle.IsToggled = value == "on";
+                    break;
+                case CheckBox checkBox:
+                    checkBox.IsChecked = value == "on";
+                    break;
+                default:
+                    _screen.WriteLine("No field called: " + rest);
+                    break;
+            }
+
+            if (target != null)
+            {
+                ((IVisualElementController)target).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            }
+        }
+
+        private static IEnumerable<View> Descendants(Element element)
+        {
+            foreach (var child in element.LogicalChildren.OfType<Element>())
+            {
+                if (child is View view)
+                {
+                    yield return view;
+                }
+
+                foreach (var inner in Descendants(child))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        /// <summary>Taps a list row as the user would: selection, the tapped event and a tap gesture on the row.</summary>
+        private void Pick(int number)
+        {
+            Render(TextWriter.Null);
+            if (number < 1 || number > _rows.Count)
+            {
+                _screen.WriteLine("No row " + number);
+                return;
+            }
+
+            var (list, item, row) = _rows[number - 1];
+            switch (list)
+            {
+                case ListView listView:
+                    listView.SelectedItem = item;
+                    var index = listView.ItemsSource.Cast<object>().ToList().IndexOf(item);
+                    listView.NotifyRowTapped(Math.Max(index, 0), null);
+                    break;
+                case SelectableItemsView selectable:
+                    selectable.SelectedItem = item;
+                    break;
+            }
+
+            foreach (var gesture in row?.GestureRecognizers.OfType<TapGestureRecognizer>() ?? Enumerable.Empty<TapGestureRecognizer>())
+            {
+                gesture.Command?.Execute(gesture.CommandParameter);
+            }
+        }
+
+        private async Task BackAsync()
+        {
+            var main = Application.Current.MainPage;
+            var modal = main.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                {
+                    await main.Navigation.PopModalAsync();
+                }
+
+                return;
+            }
+
+            if (!main.SendBackButtonPressed())
+            {
+                _output.WriteLine("(nothing to go back to)");
+            }
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Microsoft.AspNetCore.Builder;
+using Ralvavik.Belnetix.ApiClient;
+using Ralvavik.Belnetix.Commands;
+using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Services.Storage;
+using StandIn;
+using StandIn.Platform;
+using StandIn.Server;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Ralvavik.Belnetix.Tests
+{
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+
+    /// <summary>
+    /// The server replacement on a free port of this machine with a fresh store, and the app on
+    /// the phone stand-in pointed at it. Dialogs print into Printed and take their answers from
+    /// Answers.
+    /// </summary>
+    public class AppFixture : IAsyncLifetime
+    {
+        private WebApplication _server;
+        private string _dataFolder;
+
+        public Store Store { get; private set; }
+
+        public List<string> Printed { get; } = new List<string>();
+
+        public Queue<string> Answers { get; } = new Queue<string>();
+
+        public async Task InitializeAsync()
+        {
+            Store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            _server = ServerApp.Build(new[] { "--urls", url }, Store);
+            await _server.StartAsync();
+
+            _dataFolder = Path.Combine(Path.GetTempPath(), "belnetix-tests-" + Guid.NewGuid().ToString("N"));
+            PhonePlatform.Init(_dataFolder);
+            ApiUrlConfig.BaseUrl = url;
+            Screen.Print = line =>
+            {
+                lock (Printed)
+                {
+                    Printed.Add(line);
+                }
+            };
+            Screen.Ask = prompt =>
+            {
+                Screen.Print(prompt);
+                return Task.FromResult(Answers.Count > 0 ? Answers.Dequeue() : "");
+            };
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _server.StopAsync();
+            Directory.Delete(_dataFolder, true);
+        }
+
+        /// <summary>Starts a new app; with forget, nothing stored by an earlier one is kept.</summary>
+        public async Task<App> StartAppAsync(bool forget = true)
+        {
+            if (forget)
+            {
+                File.Delete(Path.Combine(_dataFolder, "properties.json"));
+            }
+
+            var app = new App();
+            var context = DependencyResolver.Resolve<IApplicationContext>();
+            context.ClearLoginInfo();
+            context.SetAsHost();
+            context.Configuration = null;
+            DependencyResolver.Resolve<IAccessTokenManager>().Logout();
+            if (forget)
+            {
+                DependencyResolver.Resolve<IDataStorageService>().DataStorageUsers = new List<DataStorageUser>();
+            }
+
+            Printed.Clear();
+            Answers.Clear();
+            await app.StartAsync();
+            return app;
+        }
+
+        /// <summary>The page the user sees.</summary>
+        public Page Top => TextScreen.TopPage();
+
+        public T ViewModel<T>() where T : class
+        {
+            return (T)Top.BindingContext;
+        }
+
+        /// <summary>Runs a command as a tap would, and waits until it is done.</summary>
+        public Task Run(ICommand command, object parameter = null)
+        {
+            return ((AsyncCommandWithErrorTracking)command).ExecuteAsync(parameter);
+        }
+
+        public bool Saw(string text)
+        {
+            lock (Printed)
+            {
+                return Printed.Any(p => p.Contains(text));
+            }
+        }
+    }
+}
