@@ -11,6 +11,7 @@ using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Dependency;
 using Ralvavik.Belnetix.Services.Storage;
+using Ralvavik.Belnetix.ViewModels;
 using StandIn;
 using StandIn.Platform;
 using StandIn.Server;
@@ -112,6 +113,31 @@ namespace Ralvavik.Belnetix.Tests
         public Task Run(ICommand command, object parameter = null)
         {
             return ((AsyncCommandWithErrorTracking)command).ExecuteAsync(parameter);
+        }
+
+        /// <summary>Waits up to ten seconds for what the app does in the background.</summary>
+        public async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.True(condition(), "the app did not get there in time");
+        }
+
+        /// <summary>Signs in through the login screen as the user would.</summary>
+        public async Task SignInAsync(string school, string user, string password, bool parent = true)
+        {
+            await StartAppAsync();
+            var login = ViewModel<LoginViewModel>();
+            await Run(parent ? login.GoToParentLoginViewCommand : login.GoToStaffLoginViewCommand);
+            await Run(login.GoToTenancyViewCommand);
+            login.TenancyName = school;
+            await Run(login.GoToLoginViewCommand);
+            login.UserName = user;
+            login.Password = password;
+            await Run(login.LoginUserCommand);
         }
 
         public bool Saw(string text)

@@ -100,11 +100,13 @@ namespace Acr.UserDialogs
 
         public void ShowLoading(string title = null, MaskType? maskType = null)
         {
+            Screen.Loading = true;
             Screen.Print($"[loading] {title}");
         }
 
         public void HideLoading()
         {
+            Screen.Loading = false;
         }
 
         public IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)

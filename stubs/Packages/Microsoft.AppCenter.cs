@@ -1,5 +1,6 @@
 // Stand-in for the Microsoft.AppCenter, .Analytics and .Crashes packages: nothing is sent; each call writes one debug line.
 using System;
+using StandIn;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace Microsoft.AppCenter.Crashes
     {
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
-            Debug.WriteLine($"[appcenter] error {exception.Message} {AppCenter.Format(properties)}");
+            Screen.Print($"[error] {exception.GetType().Name}: {exception.Message} {AppCenter.Format(properties)}");
         }
     }
 }

@@ -12,6 +12,9 @@ namespace StandIn
     {
         public static Action<string> Print = Console.WriteLine;
 
+        /// <summary>True while the loading indicator is shown.</summary>
+        public static bool Loading;
+
         public static Func<string, Task<string>> Ask = prompt =>
         {
             Print(prompt);

@@ -38,7 +38,13 @@ namespace StandIn.Platform
         {
             while (true)
             {
-                await WaitForQuietAsync();
+                // Pages that come on screen are told so, and what they start is waited for.
+                do
+                {
+                    await WaitForQuietAsync();
+                }
+                while (Present());
+
                 if (_answer == null)
                 {
                     Show();
@@ -70,14 +76,18 @@ namespace StandIn.Platform
             }
         }
 
-        private static async Task WaitForQuietAsync()
+        /// <summary>Waits until the app has had nothing to do for a moment.</summary>
+        private static Task WaitForQuietAsync()
         {
             var loop = MainLoop.Current;
-            do
+            return Task.Run(async () =>
             {
-                await Task.Delay(100);
-            }
-            while (loop != null && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400)));
+                do
+                {
+                    await Task.Delay(100);
+                }
+                while (loop != null && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400) || Screen.Loading));
+            });
         }
 
         private async Task HandleAsync(string line)
@@ -117,33 +127,50 @@ namespace StandIn.Platform
             }
         }
 
-        private static Page _shownRoot;
-        private static Page _shownPage;
+        private static List<Page> _shown = new List<Page>();
 
         /// <summary>
         /// The page the user sees: the top modal, else the main page's current page. As the
-        /// renderer would, it tells a page that it appears or disappears when that changes.
+        /// renderer would, it tells the pages on screen that they appear, and those that left the
+        /// screen that they disappear.
         /// </summary>
         public static Page TopPage()
         {
+            Present();
+            var main = Application.Current.MainPage;
+            return Current(main?.Navigation.ModalStack.LastOrDefault() ?? main);
+        }
+
+        /// <summary>Tells the pages on screen that they appear; true when one newly did.</summary>
+        private static bool Present()
+        {
             var main = Application.Current.MainPage;
             var root = main?.Navigation.ModalStack.LastOrDefault() ?? main;
-            var page = Current(root);
-            if (root != _shownRoot)
+            var onScreen = new List<Page>();
+            for (var page = root; page != null;)
             {
-                _shownRoot?.SendDisappearing();
-                _shownRoot = root;
-                root?.SendAppearing();
+                onScreen.Add(page);
+                if (page is MasterDetailPage masterDetail && masterDetail.IsPresented)
+                {
+                    onScreen.Add(masterDetail.Master);
+                }
+
+                page = page is NavigationPage navigation ? navigation.CurrentPage : (page as MasterDetailPage)?.Detail;
             }
 
-            if (page != _shownPage)
+            foreach (var page in _shown.Except(onScreen))
             {
-                _shownPage?.SendDisappearing();
-                _shownPage = page;
-                page?.SendAppearing();
+                page.SendDisappearing();
             }
 
-            return page;
+            foreach (var page in onScreen)
+            {
+                page.SendAppearing();
+            }
+
+            var changed = onScreen.Except(_shown).Any();
+            _shown = onScreen;
+            return changed;
         }
 
         private static Page Current(Page page)
