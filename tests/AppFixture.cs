@@ -140,6 +140,17 @@ namespace Ralvavik.Belnetix.Tests
             await Run(login.LoginUserCommand);
         }
 
+        /// <summary>The side menu's view model of the signed-in app.</summary>
+        public MainViewModel Menu => (MainViewModel)((NavigationPage)Application.Current.MainPage).Navigation.NavigationStack.OfType<MasterDetailPage>().Last().BindingContext;
+
+        /// <summary>Chooses the menu item that shows the view, and waits until it is shown.</summary>
+        public async Task OpenFromMenuAsync(Type viewType)
+        {
+            var item = Menu.MainMenuItems.Concat(Menu.SubMenuItems).First(i => i.ViewType == viewType);
+            await Run(Menu.MenuItemSelectedCommand, item);
+            await Until(() => Top.GetType() == viewType);
+        }
+
         public bool Saw(string text)
         {
             lock (Printed)

@@ -24,9 +24,8 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.SignInAsync("regenboog", "piet", "Carer123!");
 
             await _fixture.Until(() => _fixture.Top is TimelineView);
-            var main = (MainViewModel)((MasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).BindingContext;
-            Assert.Equal("Piet Jansen", main.UserNameAndSurname);
-            Assert.Contains(main.MainMenuItems, i => i.ViewType == typeof(TimelineView));
+            Assert.Equal("Piet Jansen", _fixture.Menu.UserNameAndSurname);
+            Assert.Contains(_fixture.Menu.MainMenuItems, i => i.ViewType == typeof(TimelineView));
         }
     }
 }
