@@ -44,9 +44,15 @@ namespace Ralvavik.Belnetix.ApiClient
             return SendAsync<T>(HttpMethod.Delete, path + ToQueryString(input), null);
         }
 
-        public Task<T> PostAsync<T>(string path, object input = null, int? tenantId = null)
+        public Task<T> PostAsync<T>(string path, object input = null)
         {
-            return SendAsync<T>(HttpMethod.Post, path, ToJsonContent(input), tenantId);
+            return SendAsync<T>(HttpMethod.Post, path, ToJsonContent(input));
+        }
+
+        /// <summary>A sign-in: sent to the given school, without the current session's token.</summary>
+        public Task<T> AuthenticateAsync<T>(string path, object input, int? tenantId)
+        {
+            return SendAsync<T>(HttpMethod.Post, path, ToJsonContent(input), tenantId, false);
         }
 
         public Task<T> PutAsync<T>(string path, object input = null)
@@ -61,7 +67,7 @@ namespace Ralvavik.Belnetix.ApiClient
             return SendAsync<T>(HttpMethod.Post, path, content);
         }
 
-        private async Task<T> SendAsync<T>(HttpMethod method, string path, HttpContent content, int? tenantId = null)
+        private async Task<T> SendAsync<T>(HttpMethod method, string path, HttpContent content, int? tenantId = null, bool withToken = true)
         {
             var request = new HttpRequestMessage(method, ApiUrlConfig.BaseUrl.EnsureEndsWith('/') + path.TrimStart('/'))
             {
@@ -74,7 +80,7 @@ namespace Ralvavik.Belnetix.ApiClient
                 request.Headers.Add("Abp.TenantId", tenantId.Value.ToString());
             }
 
-            var accessToken = DependencyResolver.Resolve<IAccessTokenManager>().GetAccessToken();
+            var accessToken = withToken ? DependencyResolver.Resolve<IAccessTokenManager>().GetAccessToken() : null;
             if (accessToken != null)
             {
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);

@@ -38,12 +38,12 @@ namespace Ralvavik.Belnetix.ApiClient
         public Task<AbpAuthenticateResultModel> LoginAsync()
         {
             var tenantId = _applicationContext.CurrentTenant?.TenantId ?? _authenticateModel.TenantId;
-            return _apiClient.PostAsync<AbpAuthenticateResultModel>("api/TokenAuth/Authenticate", _authenticateModel, tenantId);
+            return _apiClient.AuthenticateAsync<AbpAuthenticateResultModel>("api/TokenAuth/Authenticate", _authenticateModel, tenantId);
         }
 
         public Task<AbpAuthenticateResultModel> ConfirmationLinkLoginAsync(ActivateEmailInput input)
         {
-            return _apiClient.PostAsync<AbpAuthenticateResultModel>("api/TokenAuth/ConfirmationLinkAuthenticate", input);
+            return _apiClient.AuthenticateAsync<AbpAuthenticateResultModel>("api/TokenAuth/ConfirmationLinkAuthenticate", input, null);
         }
 
         public void Logout()

@@ -2,22 +2,32 @@ using System.Threading.Tasks;
 using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.MyGroups;
 using Ralvavik.Belnetix.MyGroups.Dto;
+using Ralvavik.Belnetix.Services.Device;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Xamarin.Forms;
 
 namespace Ralvavik.Belnetix.ViewModels
 {
     /// <summary>
-    /// Loads what the app needs once the user is signed in and hands it on: the group badge data
-    /// for the side menu.
+    /// Does what the app needs once a user is signed in: the phone is registered for the user's
+    /// notifications, and the group badge data is handed to the side menu.
     /// </summary>
     public class InitialViewModel : XamarinViewModel
     {
         private readonly IMyGroupsListAppService _myGroupsListAppService;
+        private readonly IDeviceService _deviceService;
 
-        public InitialViewModel(IMyGroupsListAppService myGroupsListAppService)
+        public InitialViewModel(IMyGroupsListAppService myGroupsListAppService, IDeviceService deviceService)
         {
             _myGroupsListAppService = myGroupsListAppService;
+            _deviceService = deviceService;
+        }
+
+        public async Task StartAsync()
+        {
+            await _deviceService.UpdateDeviceInfo();
+            await _deviceService.RegisterUserToDevice();
+            await LoadGroupBadgeCountAsync();
         }
 
         public Task LoadGroupBadgeCountAsync()

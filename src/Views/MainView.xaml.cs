@@ -19,7 +19,7 @@ namespace Ralvavik.Belnetix.Views
 
         /// <summary>
         /// On the first appearance the placeholder detail is replaced by the first main menu item,
-        /// and the group badge data is loaded for the menu.
+        /// and what a signed-in user needs is started.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -27,7 +27,7 @@ namespace Ralvavik.Belnetix.Views
             if (Detail == StartDetail && BindingContext is MainViewModel viewModel)
             {
                 viewModel.MenuItemSelectedCommand.Execute(viewModel.MainMenuItems.First());
-                DependencyResolver.Resolve<InitialViewModel>().LoadGroupBadgeCountAsync().SafeFireAndForgetWithErrorTracking();
+                DependencyResolver.Resolve<InitialViewModel>().StartAsync().SafeFireAndForgetWithErrorTracking();
             }
         }
     }

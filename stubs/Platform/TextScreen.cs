@@ -56,7 +56,7 @@ namespace StandIn.Platform
                     return;
                 }
 
-                _output.WriteLine("> " + line);
+                _screen.WriteLine("> " + line);
                 if (_answer != null)
                 {
                     var answer = _answer;
@@ -71,7 +71,7 @@ namespace StandIn.Platform
                 }
                 catch (Exception exception)
                 {
-                    _output.WriteLine("[error] " + exception.Message);
+                    _screen.WriteLine("[error] " + exception.Message);
                 }
             }
         }
@@ -122,7 +122,7 @@ namespace StandIn.Platform
                     Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
                     break;
                 default:
-                    _output.WriteLine("Commands: tap <text>, type <placeholder or name> <text>, pick <row>, menu, back, link <url>, show, quit");
+                    _screen.WriteLine("Commands: tap <text>, type <placeholder or name> <text>, pick <row>, menu, back, link <url>, show, quit");
                     break;
             }
         }
@@ -425,7 +425,7 @@ namespace StandIn.Platform
 
                     break;
                 default:
-                    _output.WriteLine("Nothing enabled to tap: " + text);
+                    _screen.WriteLine("Nothing enabled to tap: " + text);
                     break;
             }
         }
@@ -565,7 +565,7 @@ namespace StandIn.Platform
 
             if (!main.SendBackButtonPressed())
             {
-                _output.WriteLine("(nothing to go back to)");
+                _screen.WriteLine("(nothing to go back to)");
             }
         }
     }
