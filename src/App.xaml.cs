@@ -1,10 +1,15 @@
+using System;
 using System.Threading.Tasks;
 using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Core;
 using Ralvavik.Belnetix.Core.Dependency;
 using Ralvavik.Belnetix.Core.Threading;
+using Ralvavik.Belnetix.Extensions;
+using Ralvavik.Belnetix.Services.Modal;
 using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.Services.Storage;
+using Ralvavik.Belnetix.Views;
+using Ralvavik.Belnetix.Views.Onboarding;
 using Xamarin.Forms;
 
 namespace Ralvavik.Belnetix
@@ -41,6 +46,28 @@ namespace Ralvavik.Belnetix
 
             await WebRequestExecuter.Execute(UserConfigurationManager.GetAsync);
             await DependencyResolver.Resolve<INavigationService>().InitializeAsync();
+        }
+
+        /// <summary>
+        /// A link the phone hands over (reset password, confirm email, invitation) opens its page,
+        /// which reads the link's "c" code itself; a failure goes to crash tracking.
+        /// </summary>
+        protected override void OnAppLinkRequestReceived(Uri uri)
+        {
+            var path = uri.AbsolutePath.ToLowerInvariant();
+            var modalService = DependencyResolver.Resolve<IModalService>();
+            if (path.EndsWith("/reset-password"))
+            {
+                modalService.ShowModalAsync<ResetPasswordModalView>(uri).SafeFireAndForgetWithErrorTracking();
+            }
+            else if (path.EndsWith("/confirm-email"))
+            {
+                modalService.ShowModalAsync<ConfirmEmailView>(uri).SafeFireAndForgetWithErrorTracking();
+            }
+            else if (path.EndsWith("/register"))
+            {
+                DependencyResolver.Resolve<INavigationService>().SetMainPage<OnboardingRegisterView>(uri).SafeFireAndForgetWithErrorTracking();
+            }
         }
     }
 }

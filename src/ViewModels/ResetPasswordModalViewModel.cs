@@ -146,7 +146,7 @@ namespace Ralvavik.Belnetix.ViewModels
                      }), PasswordChangedAsync));
         }
 
-        private Task PasswordChangedAsync(ResetPasswordOutput result)
+        private async Task PasswordChangedAsync(ResetPasswordOutput result)
         {
             UserDialogs.Instance.Toast(L.Localize("YourPasswordHasChangedSuccessfully"));
             // The email and tenant come from the server response rather than from the link, and
@@ -154,7 +154,8 @@ namespace Ralvavik.Belnetix.ViewModels
             _accountService.AbpAuthenticateModel.UserNameOrEmailAddress = result.EmailAddress;
             _accountService.AbpAuthenticateModel.TenantId = result.TenantId;
             _accountService.AbpAuthenticateModel.Password = NewPassword;
-            return _accountService.LoginUserAsync();
+            await ModalService.CloseModalAsync();
+            await _accountService.LoginUserAsync();
         }
     }
 }

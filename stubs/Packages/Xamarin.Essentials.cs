@@ -37,6 +37,7 @@ namespace Xamarin.Essentials
         public static Task SetTextAsync(string text)
         {
             _text = text;
+            Screen.Print("[clipboard] " + text);
             return Task.CompletedTask;
         }
 

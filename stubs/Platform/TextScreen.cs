@@ -362,7 +362,7 @@ namespace StandIn.Platform
                 case CheckBox checkBox:
                     return "[checkbox " + Name(checkBox, null) + ": " + (checkBox.IsChecked ? "on" : "off") + "]";
                 case Picker picker:
-                    return "[picker " + Name(picker, picker.Title) + ": " + picker.SelectedItem + " of " + string.Join(", ", picker.Items) + "]";
+                    return "[picker " + Name(picker, picker.Title) + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " of " + string.Join(", ", picker.Items) + "]";
                 case DatePicker datePicker:
                     return "[date " + Name(datePicker, null) + ": " + datePicker.Date.ToString("yyyy-MM-dd") + "]";
                 case TimePicker timePicker:

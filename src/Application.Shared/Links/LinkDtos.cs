@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using Abp.Application.Services.Dto;
 
 namespace Ralvavik.Belnetix.Links
@@ -14,6 +15,8 @@ namespace Ralvavik.Belnetix.Links
     {
         public long? Id { get; set; }
 
+        [Required]
+        [Url]
         public string Url { get; set; }
     }
 }

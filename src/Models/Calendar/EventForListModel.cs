@@ -1,3 +1,4 @@
+using System;
 using Abp.AutoMapper;
 using Ralvavik.Belnetix.Calendar.Dto;
 
@@ -10,5 +11,12 @@ namespace Ralvavik.Belnetix.Models.Calendar
         /// An event for several groups offers the list of them.
         /// </summary>
         public bool ShowGroupListModalButton => Groups != null && Groups.Count > 1;
+
+        /// <summary>
+        /// The server's UTC times as the user entered them, in local time.
+        /// </summary>
+        public DateTime StartDateLocal => StartDate.ToLocalTime();
+
+        public DateTime EndDateLocal => EndDate.ToLocalTime();
     }
 }

@@ -189,6 +189,7 @@ namespace Ralvavik.Belnetix.ViewModels.MeetingPlanner
 				{
 					var results = ObjectMapper.Map<ObservableRangeCollection<MeetingPlannerCarerModel>>(result);
 					CarerMeetings.ReplaceRange(results);
+					RaisePropertyChanged(() => NoCarerMeetings);
 					return Task.CompletedTask;
 				});
 		}

@@ -1,4 +1,6 @@
 using Abp.Dependency;
+using Ralvavik.Belnetix.Models.Import;
+using Ralvavik.Belnetix.ViewModels.Import;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,6 +15,34 @@ namespace Ralvavik.Belnetix.Views.Import
         public ImportView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// One group is imported, as the view model's SingleOrDefault expects: checking one
+        /// unchecks the others; tapping a row checks it.
+        /// </summary>
+        private void OnGroupCheckedChanged(object sender, CheckedChangedEventArgs e)
+        {
+            if (e.Value)
+            {
+                Choose((ImportGroupModel)((CheckBox)sender).BindingContext);
+            }
+        }
+
+        private void OnGroupTapped(object sender, ItemTappedEventArgs e)
+        {
+            Choose((ImportGroupModel)e.Item);
+        }
+
+        private void Choose(ImportGroupModel group)
+        {
+            var model = (ImportViewModel)BindingContext;
+            foreach (var other in model.Groups)
+            {
+                other.IsSelected = other == group;
+            }
+
+            model.CheckedChangedCommand.Execute(null);
         }
     }
 }

@@ -65,6 +65,12 @@ namespace StandIn.Server
                 throw new UserFriendlyException("Invalid password reset code.", "The link has expired or was used already.");
             }
 
+            var problem = ProfileAppService.PasswordProblem(input.Password);
+            if (problem != null)
+            {
+                throw new UserFriendlyException(problem);
+            }
+
             user.Password = input.Password;
             user.PasswordResetCode = null;
             user.ShouldChangePasswordOnNextLogin = false;

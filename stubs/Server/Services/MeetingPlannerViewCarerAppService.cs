@@ -66,7 +66,8 @@ namespace StandIn.Server
                 Slots = round.Slots.Where(s => s.Id == meeting.SlotId || (!s.IsLocked && round.Meetings.All(m => m.SlotId != s.Id)))
                     .OrderBy(s => s.StartDate)
                     .Select(s => new SlotOutputDto { Id = s.Id, SlotDescription = s.Description })
-                    .ToList()
+                    .ToList(),
+                SelectedSlot = round.Slots.Where(s => s.Id == meeting.SlotId).Select(s => new SlotOutputDto { Id = s.Id, SlotDescription = s.Description }).FirstOrDefault()
             };
         }
     }

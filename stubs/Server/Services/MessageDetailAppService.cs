@@ -44,8 +44,8 @@ namespace StandIn.Server
                         CanSeeRecipientRead = message.AuthorId == user.Id,
                         UserHasDeletedPost = x.Receiver.HasDeleted
                     }).ToList(),
-                Images = message.Attachments.Where(isImage).ToList(),
-                Files = message.Attachments.Where(a => !isImage(a)).ToList(),
+                Images = message.Attachments(Store, Session).Where(isImage).ToList(),
+                Files = message.Attachments(Store, Session).Where(a => !isImage(a)).ToList(),
                 MessageComments = Comments(message, user)
             });
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
 using Abp.UI;
@@ -26,9 +27,10 @@ namespace StandIn.Server
             {
                 Id = message.Id,
                 Title = message.Title,
-                Content = message.Content,
+                // The app sends each line as a paragraph; the form shows them as lines again.
+                Content = Regex.IsMatch(message.Content, "^(<p>.*?</p>)+$") ? string.Join("\n", Regex.Matches(message.Content, "<p>(.*?)</p>").Select(m => m.Groups[1].Value)) : message.Content,
                 CommentsEnabled = message.CommentsEnabled,
-                Attachments = message.Attachments
+                Attachments = message.Attachments(Store, Session)
             });
         }
 
@@ -67,8 +69,9 @@ namespace StandIn.Server
             message.Title = input.Title.Trim();
             message.Content = input.Content;
             message.CommentsEnabled = input.CommentsEnabled;
-            message.Attachments = (input.Attachments ?? new List<GetAttachmentOutputDto>()).ToList();
-            message.Attachments.ForEach(a => a.ToAdd = false);
+            message.AttachmentIds = (input.Attachments ?? new List<GetAttachmentOutputDto>())
+                .Select(a => Store.UploadedAttachments.FirstOrDefault(u => u.Id == a.Id && u.TenantId == user.TenantId)?.Id ?? throw new UserFriendlyException("The file " + a.Filename + " was not uploaded."))
+                .ToList();
             message.Receivers.AddRange(userIds.Where(id => message.Receiver(id) == null).Select(id => new MessageReceiver { UserId = id }));
             message.MarkUnreadFor(user.Id);
             return Task.CompletedTask;

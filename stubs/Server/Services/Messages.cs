@@ -44,7 +44,13 @@ namespace StandIn.Server
 
         public bool AuthorDeleted { get; set; }
 
-        public List<GetAttachmentOutputDto> Attachments { get; set; } = new List<GetAttachmentOutputDto>();
+        /// <summary>Ids of the uploaded attachments, images first as the author sent them.</summary>
+        public List<long> AttachmentIds { get; set; } = new List<long>();
+
+        public List<GetAttachmentOutputDto> Attachments(Store store, Session session)
+        {
+            return AttachmentIds.Select(id => store.UploadedAttachments.First(a => a.Id == id).ToDto(session)).ToList();
+        }
 
         public List<MessageReceiver> Receivers { get; set; } = new List<MessageReceiver>();
 

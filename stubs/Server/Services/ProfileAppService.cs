@@ -39,16 +39,23 @@ namespace StandIn.Server
                 Surname = user.Surname,
                 UserName = user.UserName,
                 EmailAddress = user.EmailAddress,
-                PhoneNumber = user.PhoneNumber
+                PhoneNumber = user.PhoneNumber,
+                Children = Store.ChildLinks.Where(l => l.CarerId == user.Id).Select(l => Store.Users.First(u => u.Id == l.PupilId))
+                    .Select(c => new CurrentUserChildrenDto { Id = c.Id, FullName = c.FullName, ProfilePictureUrl = ProfilePictures.Url(Session, c) }).ToList()
             });
         }
 
         public Task UpdateCurrentUserProfile(CurrentUserProfileEditDto input)
         {
             var user = CurrentUser;
-            if (string.IsNullOrWhiteSpace(input.Name) || string.IsNullOrWhiteSpace(input.Surname))
+            if (string.IsNullOrWhiteSpace(input.Name) || string.IsNullOrWhiteSpace(input.Surname) || string.IsNullOrWhiteSpace(input.UserName))
             {
-                throw new UserFriendlyException("Name and surname are required.");
+                throw new UserFriendlyException("Name, surname and user name are required.");
+            }
+
+            if (Store.Users.Any(u => u != user && u.TenantId == user.TenantId && u.UserName == input.UserName))
+            {
+                throw new UserFriendlyException("This user name is already in use.");
             }
 
             if (Store.Users.Any(u => u != user && u.TenantId == user.TenantId && u.EmailAddress != null && u.EmailAddress == input.EmailAddress))
@@ -57,6 +64,7 @@ namespace StandIn.Server
             }
 
             user.Name = input.Name;
+            user.UserName = input.UserName;
             user.LastNamePrefix = input.LastNamePrefix;
             user.Surname = input.Surname;
             user.EmailAddress = input.EmailAddress;

@@ -47,9 +47,11 @@ namespace StandIn.Server
                 .ToList()));
         }
 
+        /// <summary>Self-registered staff; carers waiting for a teacher to let them into a group are not theirs to assess.</summary>
         private IEnumerable<User> Pending()
         {
-            return Store.Users.Where(u => u.TenantId == CurrentUser.TenantId && u.RegistrationStatus == "Pending");
+            return Store.Users.Where(u => u.TenantId == CurrentUser.TenantId && u.RegistrationStatus == "Pending"
+                && !Store.GroupRequests.Any(r => r.UserId == u.Id && r.Status == "Pending"));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using Abp.Application.Services.Dto;
 
 namespace Ralvavik.Belnetix.AbsenceReporter.Dto
@@ -48,6 +49,7 @@ namespace Ralvavik.Belnetix.AbsenceReporter.Dto
         /// </summary>
         public DateTime AbsenceStartDate { get; set; }
 
+        [MinLength(1, ErrorMessage = "Choose who is absent.")]
         public List<long> StudentIds { get; set; }
     }
 }

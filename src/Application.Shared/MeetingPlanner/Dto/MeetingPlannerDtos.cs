@@ -22,6 +22,11 @@ namespace Ralvavik.Belnetix.MeetingPlanner.Dto
         /// The slots the carer can choose from.
         /// </summary>
         public List<SlotOutputDto> Slots { get; set; }
+
+        /// <summary>
+        /// The booked slot, null when none.
+        /// </summary>
+        public SlotOutputDto SelectedSlot { get; set; }
     }
 
     public class SlotOutputDto : EntityDto<long>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using Abp.Application.Services.Dto;
 
 namespace Ralvavik.Belnetix.Authorization.Users.Profile.Dto
@@ -23,14 +24,19 @@ namespace Ralvavik.Belnetix.Authorization.Users.Profile.Dto
 
     public class CurrentUserProfileEditDto
     {
+        [Required]
         public string Name { get; set; }
 
         public string LastNamePrefix { get; set; }
 
+        [Required]
         public string Surname { get; set; }
 
+        [Required]
         public string UserName { get; set; }
 
+        [Required]
+        [EmailAddress]
         public string EmailAddress { get; set; }
 
         public string PhoneNumber { get; set; }
@@ -40,6 +46,8 @@ namespace Ralvavik.Belnetix.Authorization.Users.Profile.Dto
 
     public class CurrentUserChildrenDto : EntityDto<long>
     {
+        public string FullName { get; set; }
+
         public string ProfilePictureUrl { get; set; }
     }
 
