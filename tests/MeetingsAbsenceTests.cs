@@ -45,8 +45,8 @@ namespace Ralvavik.Belnetix.Tests
         private async Task<MeetingPlannerListViewModel> OpenMeetingsAsync(string user, string password, bool parent = true)
         {
             await _fixture.SignInAsync("regenboog", user, password, parent);
-            // Nothing in the client core calls PageRemoved on a page that is gone, so list view
-            // models of earlier runs would still take the slot choice and crash; done here by hand.
+            // The pages of the apps that earlier tests started never leave, so their list view
+            // models would still take the slot choice and crash; they are released here by hand.
             foreach (var old in DependencyResolver.Resolve<INavigationService>().ViewModels.OfType<MeetingPlannerListViewModel>())
             {
                 old.PageRemoved();

@@ -1,6 +1,7 @@
 using System.Linq;
 using Ralvavik.Belnetix.Core.Dependency;
 using Ralvavik.Belnetix.Extensions;
+using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.ViewModels;
 using Xamarin.Forms.Xaml;
 
@@ -29,6 +30,20 @@ namespace Ralvavik.Belnetix.Views
                 viewModel.MenuItemSelectedCommand.Execute(viewModel.MainMenuItems.First());
                 DependencyResolver.Resolve<InitialViewModel>().StartAsync().SafeFireAndForgetWithErrorTracking();
             }
+        }
+
+        /// <summary>
+        /// The phone's back button: the detail's own stack first, then the menu pages visited
+        /// before; the login screen under this page is never gone back to.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            if (!base.OnBackButtonPressed())
+            {
+                DependencyResolver.Resolve<INavigationService>().HandleBackButtonPress().SafeFireAndForgetWithErrorTracking();
+            }
+
+            return true;
         }
     }
 }

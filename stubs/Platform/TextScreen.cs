@@ -76,8 +76,8 @@ namespace StandIn.Platform
             }
         }
 
-        /// <summary>Waits until the app has had nothing to do for a moment.</summary>
-        private static Task WaitForQuietAsync()
+        /// <summary>Waits until the app has had nothing to do for a moment, or asks a question.</summary>
+        private Task WaitForQuietAsync()
         {
             var loop = MainLoop.Current;
             return Task.Run(async () =>
@@ -86,7 +86,8 @@ namespace StandIn.Platform
                 {
                     await Task.Delay(100);
                 }
-                while (loop != null && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400) || Screen.Loading));
+                while (_answer == null && (Application.Current?.MainPage == null || (loop != null
+                    && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400) || Screen.Loading))));
             });
         }
 
@@ -374,9 +375,18 @@ namespace StandIn.Platform
             }
         }
 
+        /// <summary>
+        /// How a field is called: its placeholder or title, else its x:Name, else the text of the
+        /// label beside it.
+        /// </summary>
         private static string Name(Element element, string placeholder)
         {
-            return string.IsNullOrEmpty(placeholder) ? element.StyleId ?? "" : placeholder;
+            if (!string.IsNullOrEmpty(placeholder))
+            {
+                return placeholder;
+            }
+
+            return element.StyleId ?? (element.Parent as Layout<View>)?.Children.OfType<Label>().FirstOrDefault()?.Text ?? "";
         }
 
         private string FirstText(View view)
@@ -443,7 +453,7 @@ namespace StandIn.Platform
             foreach (var view in all.Where(v => v.IsVisible))
             {
                 var name = view is Entry e ? e.Placeholder : view is Editor ed ? ed.Placeholder : view is SearchBar sb ? sb.Placeholder : view is Picker p ? p.Title : null;
-                foreach (var key in new[] { name, view.StyleId }.Where(k => !string.IsNullOrEmpty(k)))
+                foreach (var key in new[] { name, view.StyleId, Name(view, null) }.Where(k => !string.IsNullOrEmpty(k)))
                 {
                     if (rest.StartsWith(key + " ", StringComparison.OrdinalIgnoreCase) || rest.Equals(key, StringComparison.OrdinalIgnoreCase))
                     {

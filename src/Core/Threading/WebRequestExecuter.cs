@@ -10,10 +10,10 @@ using Ralvavik.Belnetix.Services.Account;
 namespace Ralvavik.Belnetix.Core.Threading
 {
     /// <summary>
-    /// Runs a server call and hands its result to the success callback. A failure goes to the fail
-    /// callback when there is one; otherwise the user sees the server's message (unless
-    /// showErrorsDialogs is false), and a refused session leads back to the login screen. The
-    /// final action runs either way; with loading, the loading indicator shows meanwhile.
+    /// Runs a server call and hands its result to the success callback. On a failure the user sees
+    /// the server's message (unless showErrorsDialogs is false) and the fail callback runs; a
+    /// refused session leads back to the login screen. The final action runs either way; with
+    /// loading, the loading indicator shows meanwhile.
     /// </summary>
     public static class WebRequestExecuter
     {
@@ -41,7 +41,8 @@ namespace Ralvavik.Belnetix.Core.Threading
             }
             catch (Exception exception)
             {
-                await HandleException(exception, failCallback, showErrorsDialogs);
+                // A failure that goes on to a caller with its own fail callback is shown there.
+                await HandleException(exception, failCallback, showErrorsDialogs && !(throwExceptions && failCallback != null));
                 if (throwExceptions)
                 {
                     throw;
@@ -76,26 +77,23 @@ namespace Ralvavik.Belnetix.Core.Threading
 
         private static async Task HandleException(Exception exception, Func<Exception, Task> failCallback, bool showErrorsDialogs)
         {
-            if (failCallback != null)
+            UserDialogs.Instance.HideLoading();
+            if (exception is AbpAuthorizationException && failCallback == null)
             {
-                await failCallback(exception);
+                await DependencyResolver.Resolve<IAccountService>().HandleSessionTimeoutAsync();
                 return;
             }
 
-            UserDialogs.Instance.HideLoading();
-            switch (exception)
+            if (showErrorsDialogs)
             {
-                case AbpAuthorizationException _:
-                    await DependencyResolver.Resolve<IAccountService>().HandleSessionTimeoutAsync();
-                    break;
-                case Exception _ when !showErrorsDialogs:
-                    break;
-                case UserFriendlyException friendlyException:
-                    await UserDialogs.Instance.AlertAsync(friendlyException.Details ?? friendlyException.Message, friendlyException.Details == null ? L.Localize("Error") : friendlyException.Message);
-                    break;
-                default:
-                    await UserDialogs.Instance.AlertAsync(exception.Message, L.Localize("Error"));
-                    break;
+                var friendlyException = exception as UserFriendlyException;
+                await UserDialogs.Instance.AlertAsync(friendlyException?.Details ?? exception.Message,
+                    friendlyException?.Details != null ? friendlyException.Message : L.Localize("Error"));
+            }
+
+            if (failCallback != null)
+            {
+                await failCallback(exception);
             }
         }
     }

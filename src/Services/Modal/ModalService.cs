@@ -39,11 +39,15 @@ namespace Ralvavik.Belnetix.Services.Modal
                 return;
 
             _isNavigating = true;
-
-            var page = await _pageService.CreatePage(typeof(TView), navigationParameter);
-            await ShowModalAsync(page);
-
-            _isNavigating = false;
+            try
+            {
+                var page = await _pageService.CreatePage(typeof(TView), navigationParameter);
+                await ShowModalAsync(page);
+            }
+            finally
+            {
+                _isNavigating = false;
+            }
         }
 
         public async Task<Page> CloseModalAsync()

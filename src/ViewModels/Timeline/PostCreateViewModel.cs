@@ -826,7 +826,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                            Title = PostTitle,
                            IsUrgent = AlertMessageToggle,
                            SignUpRequests = postSignUpRequests,
-                           ExpirationDate = ExpirationDate,
+                           ExpirationDate = ExpirationDateTime,
                            Attachments = attachments,
                            CommentsEnabled = CommentsEnabled,
                            ShowOnIntegratedWebsite = IsPostedOnWebsiteToggle,
