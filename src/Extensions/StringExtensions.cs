@@ -6,7 +6,8 @@ namespace Ralvavik.Belnetix.Extensions
     {
         /// <summary>
         /// Turns typed lines into HTML paragraphs, as the server stores content: "a\nb" becomes
-        /// "&lt;p&gt;a&lt;/p&gt;&lt;p&gt;b&lt;/p&gt;". Null or empty text is returned as it is.
+        /// "&lt;p&gt;a&lt;/p&gt;&lt;p&gt;b&lt;/p&gt;". Null or empty text, and a line that is a
+        /// paragraph already (text loaded for editing), are returned as they are.
         /// </summary>
         public static string ReplaceNewLineWithParagraph(this string text)
         {
@@ -16,7 +17,7 @@ namespace Ralvavik.Belnetix.Extensions
             }
 
             var lines = text.Replace("\r\n", "\n").Split('\n');
-            return string.Concat(lines.Select(line => "<p>" + line + "</p>"));
+            return string.Concat(lines.Select(line => line.StartsWith("<p>") ? line : "<p>" + line + "</p>"));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace StandIn.Platform
         private readonly TextWriter _screen;
         private TextWriter _output;
         private readonly List<(Element Element, string Text)> _tappable = new List<(Element, string)>();
-        private readonly List<(object List, object Item, View Row)> _rows = new List<(object, object, View)>();
+        private readonly List<(object List, object Item, View Row, Cell Cell)> _rows = new List<(object, object, View, Cell)>();
         private TaskCompletionSource<string> _answer;
 
         public TextScreen(TextReader input, TextWriter output)
@@ -275,7 +275,7 @@ namespace StandIn.Platform
                 return;
             }
 
-            foreach (var item in items)
+            foreach (var item in items.Cast<object>().ToList())
             {
                 if (grouped && item is IEnumerable group && !(item is string))
                 {
@@ -289,6 +289,12 @@ namespace StandIn.Platform
                 {
                     PrintRow(list, item, template, indent);
                 }
+            }
+
+            // The last row came on screen: a list that loads more as it is scrolled does so now.
+            if (list is ListView listView && _output == _screen && _rows.LastOrDefault().Cell is Cell last)
+            {
+                Device.BeginInvokeOnMainThread(() => ((IListViewController)listView).SendCellAppearing(last));
             }
         }
 
@@ -312,7 +318,12 @@ namespace StandIn.Platform
                 row.BindingContext = item;
             }
 
-            _rows.Add((list, item, row));
+            if (content is Cell rowCell)
+            {
+                rowCell.BindingContext = item;
+            }
+
+            _rows.Add((list, item, row, content as Cell));
             var texts = new List<string>();
             Collect(row, texts);
             _output.WriteLine(indent + "#" + _rows.Count + " " + (row == null ? item?.ToString() : string.Join(" | ", texts)));
@@ -540,7 +551,7 @@ namespace StandIn.Platform
                 return;
             }
 
-            var (list, item, row) = _rows[number - 1];
+            var (list, item, row, _) = _rows[number - 1];
             switch (list)
             {
                 case ListView listView:

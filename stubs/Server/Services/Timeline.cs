@@ -15,6 +15,9 @@ namespace StandIn.Server
 {
     public partial class Store
     {
+        /// <summary>Messages a school shows each user once, on the timeline.</summary>
+        public List<FlashMessage> FlashMessages { get; set; } = new List<FlashMessage>();
+
         public List<Post> Posts { get; set; } = new List<Post>();
 
         public List<UploadedAttachment> UploadedAttachments { get; set; } = new List<UploadedAttachment>();
@@ -180,5 +183,16 @@ namespace StandIn.Server
                 return attachment.ToDto(session);
             }
         }
+    }
+
+    public class FlashMessage
+    {
+        public int TenantId { get; set; }
+
+        public string Title { get; set; }
+
+        public string Content { get; set; }
+
+        public List<long> SeenBy { get; set; } = new List<long>();
     }
 }

@@ -95,12 +95,17 @@ namespace StandIn.Server
                     UserIds = x.Select(r => r.UserId).ToList()
                 }).ToList();
 
+            // The school's newest flash message the user has not seen yet is shown once.
+            var flash = Store.FlashMessages.LastOrDefault(f => f.TenantId == CurrentUser.TenantId && !f.SeenBy.Contains(CurrentUser.Id));
+            flash?.SeenBy.Add(CurrentUser.Id);
             return Task.FromResult(new GetMetadataForTimelineOutputDto
             {
                 GroupList = ViewGroups().Select(ToGroupDto).ToList(),
                 CanCreateOrEditPost = postGroupIds.Any(),
                 TimelineGroupNotifications = notifications,
-                ConceptPostFeatureEnabled = Feature("App.ConceptPostFeature")
+                ConceptPostFeatureEnabled = Feature("App.ConceptPostFeature"),
+                HasNewFlashMessage = flash != null,
+                FlashMessage = flash == null ? null : new Ralvavik.Belnetix.FlashMessages.Dto.FlashMessageDto { Title = flash.Title, Content = flash.Content }
             });
         }
 
