@@ -26,19 +26,20 @@ namespace Ralvavik.Belnetix.Tests
 
             await _fixture.Until(() => _fixture.Top is TimelineView);
             Assert.Equal("Piet Jansen", _fixture.Menu.UserNameAndSurname);
-            Assert.DoesNotContain(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
+            Assert.DoesNotContain(_fixture.Menu.MainMenuItems, i => i.ViewType == typeof(YearbookView));
 
             await _fixture.StartAppAsync(forget: false);
             await _fixture.Until(() => _fixture.Top is TimelineView);
         }
 
         [Fact]
-        public async Task Staff_sign_in_and_the_menu_follows_the_granted_permissions()
+        public async Task A_teacher_signs_in_and_the_menu_follows_the_granted_permissions()
         {
-            await _fixture.SignInAsync("regenboog", "admin", "Admin123!", parent: false);
+            await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
 
             await _fixture.Until(() => _fixture.Top is TimelineView);
-            Assert.Contains(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
+            Assert.Contains(_fixture.Menu.MainMenuItems, i => i.ViewType == typeof(YearbookView));
+            Assert.DoesNotContain(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
             await _fixture.OpenFromMenuAsync(typeof(MessageListView));
         }
 
