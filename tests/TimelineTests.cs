@@ -192,17 +192,20 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Until(() => _fixture.Top is FullScreenVideoModalView);
             Assert.Equal(images.CurrentMedia.Src, _fixture.ViewModel<FullScreenVideoModalViewModel>().VideoUrl);
 
-            await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
-            details = await OpenPostAsync(post);
-            await _fixture.Run(details.OpenFullScreenCommand, details.Post.MediaPostAttachments[0]);
-            await _fixture.Until(() => _fixture.Top is FullScreenImagesView && _fixture.ViewModel<FullScreenImagesViewModel>().DownloadMediaEnabled);
-            await _fixture.Run(_fixture.ViewModel<FullScreenImagesViewModel>().DownloadMediaCommand);
-            Assert.Equal(new byte[] { 9, 8, 7 }, File.ReadAllBytes(_fixture.Printed.Last(p => p.StartsWith("[open] ")).Substring(7)));
-
+            // Anna's plus account, as an activated purchase would leave it on the server.
+            var anna = _fixture.Store.Users.First(u => u.UserName == "anna" && u.TenantId == 1);
+            anna.PlusAccountStartDate = DateTime.UtcNow;
             var school = _fixture.Store.Tenants.First(t => t.Id == 1);
-            school.Settings["App.TenantManagement.DownloadImagesActivated"] = "false";
             try
             {
+                await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
+                details = await OpenPostAsync(post);
+                await _fixture.Run(details.OpenFullScreenCommand, details.Post.MediaPostAttachments[0]);
+                await _fixture.Until(() => _fixture.Top is FullScreenImagesView && _fixture.ViewModel<FullScreenImagesViewModel>().DownloadMediaEnabled);
+                await _fixture.Run(_fixture.ViewModel<FullScreenImagesViewModel>().DownloadMediaCommand);
+                Assert.Equal(new byte[] { 9, 8, 7 }, File.ReadAllBytes(_fixture.Printed.Last(p => p.StartsWith("[open] ")).Substring(7)));
+
+                school.Settings["App.TenantManagement.DownloadImagesActivated"] = "false";
                 await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
                 details = await OpenPostAsync(post);
                 await _fixture.Run(details.OpenFullScreenCommand, details.Post.MediaPostAttachments[0]);
@@ -214,6 +217,7 @@ namespace Ralvavik.Belnetix.Tests
             finally
             {
                 school.Settings.Remove("App.TenantManagement.DownloadImagesActivated");
+                anna.PlusAccountStartDate = null;
             }
         }
 

@@ -15,10 +15,10 @@ namespace StandIn.Server
 
     public class PlusAccountAppService : AppServiceBase, IPlusAccountAppService
     {
-        /// <summary>Staff never need one; anyone else until they activated a purchase.</summary>
+        /// <summary>Everyone needs one until they activated a purchase.</summary>
         public Task<bool> GetDoesUserNeedPlusAccount()
         {
-            return Task.FromResult(!CurrentUser.IsStaff && CurrentUser.PlusAccountStartDate == null);
+            return Task.FromResult(CurrentUser.PlusAccountStartDate == null);
         }
 
         public Task ActivatePlusAccount(PlusAccountActivateDto input)
