@@ -170,8 +170,6 @@ namespace Ralvavik.Belnetix.Tests
             tenant.TermsAccepted = true;
             await _fixture.Run(tenant.RegisterUserCommand);
             Assert.True(tenant.ShowWelcomeStackLayout && !tenant.ShowAccountOverviewStackLayout);
-            // Nothing in the app calls PageRemoved, so the page's search subscription would outlive it.
-            create.PageRemoved();
 
             var school = Store.Tenants.Single(t => t.TenancyName == code);
             Assert.Equal(name, school.Name);
@@ -213,7 +211,6 @@ namespace Ralvavik.Belnetix.Tests
             Assert.Equal("Pending", colleague.RegistrationStatus);
             await _fixture.Run(join.GoToLoginCommand);
             Assert.IsType<LoginView>(_fixture.Top);
-            create.PageRemoved();
 
             await _fixture.SignInAsync(school.TenancyName, "admin", "Admin123!", parent: false);
             await _fixture.Until(() => _fixture.Top is TimelineView);

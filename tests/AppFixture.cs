@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Builder;
 using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Commands;
 using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.Services.Storage;
 using Ralvavik.Belnetix.ViewModels;
 using StandIn;
@@ -85,6 +86,13 @@ namespace Ralvavik.Belnetix.Tests
             }
 
             var app = new App();
+
+            // The pages of the app started before are gone with it, as on a phone that closes the
+            // app, even those a test went past without looking at them.
+            var navigation = DependencyResolver.Resolve<INavigationService>();
+            navigation.ViewModels.ForEach(viewModel => viewModel.PageRemoved());
+            navigation.ViewModels.Clear();
+
             var context = DependencyResolver.Resolve<IApplicationContext>();
             context.ClearLoginInfo();
             context.SetAsHost();

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Ralvavik.Belnetix.Core.Dependency;
-using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.ViewModels;
 using Ralvavik.Belnetix.ViewModels.AbsenceReporter;
 using Ralvavik.Belnetix.ViewModels.MeetingPlanner;
@@ -45,13 +43,6 @@ namespace Ralvavik.Belnetix.Tests
         private async Task<MeetingPlannerListViewModel> OpenMeetingsAsync(string user, string password, bool parent = true)
         {
             await _fixture.SignInAsync("regenboog", user, password, parent);
-            // The pages of the apps that earlier tests started never leave, so their list view
-            // models would still take the slot choice and crash; they are released here by hand.
-            foreach (var old in DependencyResolver.Resolve<INavigationService>().ViewModels.OfType<MeetingPlannerListViewModel>())
-            {
-                old.PageRemoved();
-            }
-
             await _fixture.OpenFromMenuAsync(typeof(MeetingPlannerListView));
             var list = _fixture.ViewModel<MeetingPlannerListViewModel>();
             await _fixture.Until(() => list.IsNotBusy && (list.ShowCarer || list.ShowTeacher));
