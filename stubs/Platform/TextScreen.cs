@@ -258,13 +258,25 @@ namespace StandIn.Platform
                     return;
             }
 
-            var layoutItems = view is Layout<View> layout ? layout.Children.ToList()
-                : view is ScrollView scrollView ? new List<View> { scrollView.Content }
-                : view is ContentView contentView ? new List<View> { contentView.Content }
-                : new List<View>();
-            foreach (var child in layoutItems)
+            foreach (var child in Children(view).ToList())
             {
                 Print(child, indent + "  ");
+            }
+        }
+
+        /// <summary>The views a view shows inside it.</summary>
+        private static IEnumerable<View> Children(View view)
+        {
+            switch (view)
+            {
+                case Layout<View> layout:
+                    return layout.Children;
+                case ScrollView scrollView:
+                    return new[] { scrollView.Content };
+                case ContentView contentView:
+                    return new[] { contentView.Content };
+                default:
+                    return Enumerable.Empty<View>();
             }
         }
 
@@ -347,8 +359,7 @@ namespace StandIn.Platform
                 _tappable.Add((view, FirstText(view)));
             }
 
-            var children = view is Layout<View> layout ? layout.Children : view is ContentView contentView ? new List<View> { contentView.Content } : view is ScrollView scrollView ? new List<View> { scrollView.Content } : new List<View>();
-            foreach (var child in children)
+            foreach (var child in Children(view))
             {
                 Collect(child, texts);
             }
