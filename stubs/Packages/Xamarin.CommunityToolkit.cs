@@ -124,13 +124,39 @@ namespace Xamarin.CommunityToolkit.Behaviors
     /// <summary>
     /// Runs the command when the named event of the element it is attached to is raised.
     /// </summary>
-    public class EventToCommandBehavior : Behavior<VisualElement>
+    /// <summary>
+    /// A behavior whose bindings follow the binding context of the element it is attached to.
+    /// </summary>
+    public abstract class ElementBehavior<TElement> : Behavior<TElement> where TElement : VisualElement
+    {
+        private TElement _element;
+
+        protected override void OnAttachedTo(TElement bindable)
+        {
+            base.OnAttachedTo(bindable);
+            _element = bindable;
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnElementBindingContextChanged;
+        }
+
+        protected override void OnDetachingFrom(TElement bindable)
+        {
+            bindable.BindingContextChanged -= OnElementBindingContextChanged;
+            base.OnDetachingFrom(bindable);
+        }
+
+        private void OnElementBindingContextChanged(object sender, EventArgs e)
+        {
+            BindingContext = _element.BindingContext;
+        }
+    }
+
+    public class EventToCommandBehavior : ElementBehavior<VisualElement>
     {
         public static readonly BindableProperty EventNameProperty = BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior));
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
 
-        private VisualElement _element;
         private System.Reflection.EventInfo _event;
         private Delegate _handler;
 
@@ -155,9 +181,6 @@ namespace Xamarin.CommunityToolkit.Behaviors
         protected override void OnAttachedTo(VisualElement bindable)
         {
             base.OnAttachedTo(bindable);
-            _element = bindable;
-            BindingContext = bindable.BindingContext;
-            bindable.BindingContextChanged += OnElementBindingContextChanged;
             _event = bindable.GetType().GetEvent(EventName);
             _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, GetType().GetMethod(nameof(OnEvent), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance));
             _event.AddEventHandler(bindable, _handler);
@@ -166,13 +189,7 @@ namespace Xamarin.CommunityToolkit.Behaviors
         protected override void OnDetachingFrom(VisualElement bindable)
         {
             _event.RemoveEventHandler(bindable, _handler);
-            bindable.BindingContextChanged -= OnElementBindingContextChanged;
             base.OnDetachingFrom(bindable);
-        }
-
-        private void OnElementBindingContextChanged(object sender, EventArgs e)
-        {
-            BindingContext = _element.BindingContext;
         }
 
         private void OnEvent(object sender, EventArgs eventArgs)
@@ -191,11 +208,9 @@ namespace Xamarin.CommunityToolkit.Behaviors
     /// <summary>
     /// Tells through IsValid whether the entry's text is an email address.
     /// </summary>
-    public class EmailValidationBehavior : Behavior<InputView>
+    public class EmailValidationBehavior : ElementBehavior<InputView>
     {
         public static readonly BindableProperty IsValidProperty = BindableProperty.Create(nameof(IsValid), typeof(bool), typeof(EmailValidationBehavior), false, BindingMode.OneWayToSource);
-
-        private InputView _view;
 
         public bool IsValid
         {
@@ -206,22 +221,13 @@ namespace Xamarin.CommunityToolkit.Behaviors
         protected override void OnAttachedTo(InputView bindable)
         {
             base.OnAttachedTo(bindable);
-            _view = bindable;
-            BindingContext = bindable.BindingContext;
-            bindable.BindingContextChanged += OnViewBindingContextChanged;
             bindable.TextChanged += OnTextChanged;
         }
 
         protected override void OnDetachingFrom(InputView bindable)
         {
             bindable.TextChanged -= OnTextChanged;
-            bindable.BindingContextChanged -= OnViewBindingContextChanged;
             base.OnDetachingFrom(bindable);
-        }
-
-        private void OnViewBindingContextChanged(object sender, EventArgs e)
-        {
-            BindingContext = _view.BindingContext;
         }
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
