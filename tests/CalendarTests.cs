@@ -147,6 +147,36 @@ namespace Ralvavik.Belnetix.Tests
         }
 
         [Fact]
+        public async Task After_saving_an_event_the_new_list_alone_answers_the_group_filter()
+        {
+            var list = await OpenCalendarAsync("anna", "Teacher123!", false);
+            await _fixture.Run(list.OpenCreateEventPageCommand);
+            await _fixture.Until(() => _fixture.Top is CalendarCreateOrEditView);
+            var form = _fixture.ViewModel<CalendarCreateOrEditViewModel>();
+            await _fixture.Until(() => !form.IsBusy);
+            form.EventModel.Title = "Ouderavond " + Guid.NewGuid().ToString("N")[..6];
+            await _fixture.Run(form.OpenSelectionModalCommand);
+            var selection = _fixture.ViewModel<SelectionModalViewModel>();
+            await _fixture.Run(selection.SaveCommand, selection.Items.Single(i => i.DisplayText == "Groep 3A"));
+            await _fixture.Run(selection.SaveCommand);
+
+            // A group the first list never loaded, made while the form was open.
+            var group = new Group { Id = _fixture.Store.NextId(), TenantId = 1, Name = "Leesclub " + Guid.NewGuid().ToString("N")[..6], Members = { [2] = "Teacher" } };
+            _fixture.Store.Groups.Add(group);
+            var own = AddEvent("Leesmiddag", ThisMonth(15, 13, 0), group.Id);
+            await _fixture.Run(form.CreateEventCommand);
+            await _fixture.Until(() => _fixture.Top is CalendarListView && _fixture.ViewModel<CalendarListViewModel>() != list && _fixture.ViewModel<CalendarListViewModel>().Events != null);
+
+            list = _fixture.ViewModel<CalendarListViewModel>();
+            await _fixture.Run(list.OpenSelectionModalCommand);
+            selection = _fixture.ViewModel<SelectionModalViewModel>();
+            await _fixture.Run(selection.SaveCommand, selection.Items.Single(i => i.DisplayText == group.Name));
+            await _fixture.Until(() => list.IsNotBusy && list.SelectedGroup.DisplayText == group.Name);
+            Assert.Equal(new[] { own.Id }, list.Events.Select(e => e.Id));
+            Assert.False(_fixture.Saw("[error]"));
+        }
+
+        [Fact]
         public async Task An_event_without_groups_or_ending_before_it_starts_is_refused()
         {
             var list = await OpenCalendarAsync("anna", "Teacher123!", false);

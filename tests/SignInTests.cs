@@ -5,6 +5,7 @@ using Ralvavik.Belnetix.Views;
 using Ralvavik.Belnetix.Views.Admin;
 using Ralvavik.Belnetix.Views.Messages;
 using Ralvavik.Belnetix.Views.Timeline;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Ralvavik.Belnetix.Tests
@@ -90,6 +91,10 @@ namespace Ralvavik.Belnetix.Tests
             _fixture.Answers.Enqueue("yes");
             await _fixture.Run(_fixture.Menu.ForgetAccountCommand, _fixture.Menu.AccountsMenuItems.Single());
             await _fixture.Until(() => _fixture.Top is LoginView);
+
+            // Back on the login page leaves the app; the signed-out pages are gone.
+            Assert.False(Application.Current.MainPage.SendBackButtonPressed());
+            Assert.IsType<LoginView>(_fixture.Top);
         }
 
         [Fact]

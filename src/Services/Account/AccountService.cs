@@ -273,7 +273,7 @@ namespace Ralvavik.Belnetix.Services.Account
 
         private async Task GoToLoginPageAsync()
         {
-            await _navigationService.SetMainPage<LoginView>(null);
+            await _navigationService.SetMainPage<LoginView>(null, true);
         }
 
         private async Task AuthenticateSucceed(AbpAuthenticateResultModel result)

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Dependency;
+using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Xamarin.Forms;
 
@@ -14,6 +16,8 @@ namespace Ralvavik.Belnetix.Services.Pages
     /// </summary>
     public class PageService : IPageService, ISingletonDependency
     {
+        private readonly List<Page> _shownPages = new List<Page>();
+
         public Page MainPage
         {
             get => Application.Current.MainPage;
@@ -25,22 +29,36 @@ namespace Ralvavik.Belnetix.Services.Pages
             var page = (Page)Activator.CreateInstance(viewType);
             if (page.BindingContext is XamarinViewModel viewModel)
             {
-                // A page that disappears and can no longer be reached is gone for good; its view
-                // model then lets go of its subscriptions.
-                page.Disappearing += (sender, args) =>
+                // A shown page that can no longer be reached is gone for good, with every page that
+                // left with it (a replaced detail or main stack); their view models then let go of
+                // their subscriptions.
+                page.Appearing += (sender, args) =>
                 {
-                    if (!IsReachable(MainPage, page))
+                    if (!_shownPages.Contains(page))
                     {
-                        viewModel.PageRemoved();
+                        _shownPages.Add(page);
                     }
                 };
+                page.Disappearing += (sender, args) => ReleaseLeftPages();
                 await viewModel.InitializeAsync(navigationParameter);
             }
 
             return page;
         }
 
-        private static bool IsReachable(Page from, Page page)
+        private void ReleaseLeftPages()
+        {
+            var reachable = Reachable(MainPage);
+            foreach (var left in _shownPages.Where(page => !reachable.Contains(page)).ToList())
+            {
+                _shownPages.Remove(left);
+                var viewModel = (XamarinViewModel)left.BindingContext;
+                viewModel.PageRemoved();
+                DependencyResolver.Resolve<INavigationService>().ViewModels.Remove(viewModel);
+            }
+        }
+
+        private static HashSet<Page> Reachable(Page from)
         {
             var seen = new HashSet<Page>();
             var waiting = new Stack<Page>();
@@ -51,11 +69,6 @@ namespace Ralvavik.Belnetix.Services.Pages
                 if (current == null || !seen.Add(current))
                 {
                     continue;
-                }
-
-                if (current == page)
-                {
-                    return true;
                 }
 
                 foreach (var child in current.Navigation.ModalStack.Concat(current.Navigation.NavigationStack))
@@ -70,7 +83,7 @@ namespace Ralvavik.Belnetix.Services.Pages
                 }
             }
 
-            return false;
+            return seen;
         }
     }
 }

@@ -125,7 +125,7 @@ namespace Ralvavik.Belnetix.ViewModels.Organizations
 
         private Task GoToLogin()
         {
-            return NavigationService.SetMainPage<LoginView>();
+            return NavigationService.SetMainPage<LoginView>(null, true);
         }
 
         private Task AccountRegisterGoBack()
