@@ -127,6 +127,30 @@ namespace Ralvavik.Belnetix.Tests
         }
 
         [Fact]
+        public async Task A_reset_link_of_another_school_signs_in_there_and_the_next_login_goes_to_the_chosen_school()
+        {
+            await _fixture.SignInAsync("regenboog", "marie", "Carer123!");
+            await _fixture.Until(() => _fixture.Top is TimelineView);
+            var piet = Store.Users.Single(u => u.TenantId == 2 && u.UserName == "piet");
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Abp.TenantId", "2");
+                await http.PostAsync(ApiUrlConfig.BaseUrl + "api/services/app/Account/SendPasswordResetCode", new StringContent("{\"emailAddress\":\"piet@mail.test\"}", Encoding.UTF8, "application/json"));
+            }
+
+            await OpenLinkAsync(LastMailTo("piet@mail.test"), typeof(ResetPasswordModalView));
+            var reset = _fixture.ViewModel<ResetPasswordModalViewModel>();
+            reset.NewPassword = reset.NewPasswordRepeat = "Eiken123!";
+            await _fixture.Run(reset.SendChangePasswordCommand);
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Piet Jansen");
+            Assert.Equal("Eiken123!", piet.Password);
+            Assert.Equal(2, DependencyResolver.Resolve<IApplicationContext>().LoginInfo.Tenant.Id);
+
+            await _fixture.SignInAsync("regenboog", "marie", "Carer123!");
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Marie Bakker");
+        }
+
+        [Fact]
         public async Task A_login_that_requires_a_new_password_asks_for_it_then_signs_in()
         {
             var login = await LoginScreenAsync(true, "regenboog");
@@ -181,9 +205,15 @@ namespace Ralvavik.Belnetix.Tests
             Assert.Equal("De Regenboog", register.TenantName);
             register.CarerDto.Name = "Fleur";
             register.CarerDto.Surname = "de Wit";
+            register.CarerDto.EmailAddress = "fleur-at-mail";
+            register.CarerDto.Password = "Sterk123!";
+            register.TermsAccepted = true;
+            await _fixture.Run(register.RegisterAndLinkCommand);
+            Assert.True(_fixture.Saw("The EmailAddress field is not a valid e-mail address."));
+            Assert.DoesNotContain(Store.Users, u => u.EmailAddress == "fleur-at-mail");
+
             register.CarerDto.EmailAddress = "fleur@mail.test";
             register.CarerDto.Password = "zwak";
-            register.TermsAccepted = true;
             await _fixture.Run(register.RegisterAndLinkCommand);
             Assert.True(_fixture.Saw("The password must be at least 8 characters long."));
             Assert.DoesNotContain(Store.Users, u => u.EmailAddress == "fleur@mail.test");

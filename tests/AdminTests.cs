@@ -174,7 +174,14 @@ namespace Ralvavik.Belnetix.Tests
             var school = Store.Tenants.Single(t => t.TenancyName == code);
             Assert.Equal(name, school.Name);
             Assert.Equal(school.Id, Store.Organizations.Single(o => o.Name == name).TenantId);
-            await _fixture.SignInAsync(code, "nina@" + code + ".test", "Nieuw123!", parent: false);
+            await _fixture.Run(tenant.GoToLoginCommand);
+            var login = _fixture.ViewModel<LoginViewModel>();
+            await _fixture.Run(login.GoToStaffLoginViewCommand);
+            await _fixture.Run(login.GoToTenancyViewCommand);
+            login.TenancyName = code;
+            await _fixture.Run(login.GoToLoginViewCommand);
+            Assert.Equal(("nina@" + code + ".test", "Nieuw123!"), (login.UserName, login.Password));
+            await _fixture.Run(login.LoginUserCommand);
             await _fixture.Until(() => _fixture.Top is TimelineView);
             Assert.Contains(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
         }

@@ -98,6 +98,31 @@ namespace Ralvavik.Belnetix.Tests
         }
 
         [Fact]
+        public async Task Forgetting_the_current_account_switches_to_the_next_with_its_own_permissions()
+        {
+            await _fixture.SignInAsync("regenboog", "admin", "Admin123!", parent: false);
+            await _fixture.Until(() => _fixture.Top is TimelineView);
+            _fixture.Answers.Enqueue("2");
+            await _fixture.Run(_fixture.Menu.AddAccountCommand);
+            await _fixture.Until(() => _fixture.Top is LocalAccountView);
+            var add = _fixture.ViewModel<LocalAccountViewModel>();
+            add.TenancyName = "regenboog";
+            add.UserName = "marie";
+            add.Password = "Carer123!";
+            await _fixture.Run(add.SaveUserCommand);
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.AccountsMenuItems.Count == 2);
+            await _fixture.Run(_fixture.Menu.AccountItemSelectedCommand, _fixture.Menu.AccountsMenuItems.Single(a => !a.IsCurrentAccount));
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Ada Admin");
+            Assert.Contains(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
+
+            _fixture.Answers.Enqueue("yes");
+            await _fixture.Run(_fixture.Menu.ForgetAccountCommand, _fixture.Menu.AccountsMenuItems.Single(a => a.IsCurrentAccount));
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Marie Bakker");
+            Assert.DoesNotContain(_fixture.Menu.MainMenuItems, i => i.ViewType == typeof(YearbookView));
+            Assert.DoesNotContain(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));
+        }
+
+        [Fact]
         public async Task An_expired_session_leads_back_to_the_login_screen()
         {
             await _fixture.SignInAsync("regenboog", "marie", "Carer123!");

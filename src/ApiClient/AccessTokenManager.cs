@@ -32,12 +32,13 @@ namespace Ralvavik.Belnetix.ApiClient
         }
 
         /// <summary>
-        /// Signs in at the chosen school, or, when none is chosen (a reset link), at the school the
-        /// model names.
+        /// Signs in at the school the model names (a reset link's), else at the chosen school. The
+        /// model's school holds for that one sign-in.
         /// </summary>
         public Task<AbpAuthenticateResultModel> LoginAsync()
         {
-            var tenantId = _applicationContext.CurrentTenant?.TenantId ?? _authenticateModel.TenantId;
+            var tenantId = _authenticateModel.TenantId ?? _applicationContext.CurrentTenant?.TenantId;
+            _authenticateModel.TenantId = null;
             return _apiClient.AuthenticateAsync<AbpAuthenticateResultModel>("api/TokenAuth/Authenticate", _authenticateModel, tenantId);
         }
 

@@ -324,6 +324,9 @@ namespace Ralvavik.Belnetix.Services.Account
             _accessTokenManager.AuthenticateResult = dataStorageUser.AuthenticateResult;
             await _dataStorageService.StoreLoginInfoAsync(dataStorageUser.LoginInfo);
             _applicationContext.Load(dataStorageUser.LoginInfo);
+            _applicationContext.Configuration = null;
+            await UserConfigurationManager.GetIfNeedsAsync();
+            _navigationService.ResetNavigationMenuItems();
             await _navigationService.SetMainPage<MainView>();
         }
 

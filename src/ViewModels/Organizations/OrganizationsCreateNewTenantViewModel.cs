@@ -58,6 +58,9 @@ namespace Ralvavik.Belnetix.ViewModels.Organizations
         private ICommand _registerUserCommand;
         public ICommand RegisterUserCommand => _registerUserCommand ?? (_registerUserCommand = new AsyncHttpRequestCommand(RegisterUser));
 
+        private ICommand _goToLoginCommand;
+        public ICommand GoToLoginCommand => _goToLoginCommand ?? (_goToLoginCommand = new AsyncHttpRequestCommand(GoToLogin));
+
         private bool _showStartWithMooStackLayout = false;
         public bool ShowStartWithMooStackLayout
         {

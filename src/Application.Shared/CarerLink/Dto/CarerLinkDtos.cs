@@ -1,17 +1,24 @@
+using System.ComponentModel.DataAnnotations;
 using Abp.Runtime.Validation;
 
 namespace Ralvavik.Belnetix.CarerLink.Dto
 {
     public class RegisterCarerDto : IShouldNormalize
     {
+        [Required]
         public string Name { get; set; }
 
+        [Required]
         public string Surname { get; set; }
 
+        [Required]
         public string UserName { get; set; }
 
+        [Required]
+        [EmailAddress]
         public string EmailAddress { get; set; }
 
+        [Required]
         public string Password { get; set; }
 
         /// <summary>
