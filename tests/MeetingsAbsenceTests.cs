@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ralvavik.Belnetix.ViewModels;
 using Ralvavik.Belnetix.ViewModels.AbsenceReporter;
+using Ralvavik.Belnetix.ViewModels.Common;
 using Ralvavik.Belnetix.ViewModels.MeetingPlanner;
 using Ralvavik.Belnetix.Views;
 using Ralvavik.Belnetix.Views.AbsenceReporter;
@@ -199,6 +200,33 @@ namespace Ralvavik.Belnetix.Tests
 
             Assert.False(list.IsRequestFromCarer);
             Assert.Contains(list.Absences, a => a.Description == reason && a.StudentFullName == "Lotte Jansen");
+        }
+
+        [Fact]
+        public async Task A_teacher_picks_a_whole_group_of_pupils_reopens_the_picker_and_reports_the_absence()
+        {
+            var reason = "Fever " + Guid.NewGuid().ToString("N");
+            await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", false);
+            await _fixture.OpenFromMenuAsync(typeof(AbsenceReporterListView));
+            var list = _fixture.ViewModel<AbsenceReporterListViewModel>();
+            await _fixture.Until(() => list.IsNotBusy && list.CanCreateAbsence);
+            await _fixture.Run(list.OpenCreateNewAbsenceCommand);
+            await _fixture.Until(() => _fixture.Top is AbsenceReporterCreateView && _fixture.ViewModel<AbsenceReporterCreateViewModel>().IsNotBusy);
+            var create = _fixture.ViewModel<AbsenceReporterCreateViewModel>();
+            create.Reason = reason;
+
+            await _fixture.Run(create.OpenSelectionModalCommand);
+            var picker = _fixture.ViewModel<TreeSelectionModalViewModel>();
+            picker.Items.Single(g => g.DisplayText == "Groep 5B").Items.Single().ModelIsSelected = true;
+            await _fixture.Run(picker.SaveCommand);
+            await _fixture.Until(() => create.HasSelectedChildren);
+
+            await _fixture.Run(create.OpenSelectionModalCommand);
+            picker = _fixture.ViewModel<TreeSelectionModalViewModel>();
+            Assert.True(picker.Items.Single(g => g.DisplayText == "Groep 5B").Items.Single(c => c.DisplayText == "Daan Bakker").ModelIsSelected);
+            await _fixture.Run(picker.SaveCommand);
+            await _fixture.Run(create.SendAbsenceCommand);
+            Assert.Single(_fixture.Store.Absences, a => a.Description == reason && a.PupilId == 6 && a.ReporterId == 2);
         }
 
         [Fact]

@@ -66,9 +66,9 @@ namespace Ralvavik.Belnetix.ViewModels.Common
             // Each value of items has a shadow parameter; ModelIsSelected which takes into account the default setting and any selections made by the user.
             if (items.All(i => i.ModelIsSelected || i.IsAllItems) == true)
             {
-                // Every sibling except the all-items entry is selected, so the all-items entry is
-                // marked too, which means this level needs an all-items entry.
-                items.First(i => i.IsAllItems).ModelIsSelected = true;
+                // Every sibling except the all-items entry is selected, so the all-items entry, on
+                // a level that has one, is marked too.
+                items.FirstOrDefault(i => i.IsAllItems)?.ModelIsSelected = true;
             }
 
             foreach (var item in items)

@@ -1,4 +1,5 @@
 using Abp.Dependency;
+using Ralvavik.Belnetix.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -10,6 +11,14 @@ namespace Ralvavik.Belnetix.Views.Admin
         public AdminListView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each setting is one choice: checking an option unchecks the other options of that setting.
+        /// </summary>
+        private void OnOptionCheckedChanged(object sender, CheckedChangedEventArgs e)
+        {
+            SingleChoiceHelper.Choose(sender, e, new[] { AllowCreateGroup, AllowCreateGroupWithAssessment, RejectCreateGroup }, new[] { AllowDirectAccessWithDomain, AllowAccessWithAssessment, RejectDirectAccess });
         }
     }
 }

@@ -1,4 +1,5 @@
 using Abp.Dependency;
+using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Models.Import;
 using Ralvavik.Belnetix.ViewModels.Import;
 using Xamarin.Forms;
@@ -43,6 +44,14 @@ namespace Ralvavik.Belnetix.Views.Import
             }
 
             model.CheckedChangedCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Posts are imported or not: checking one option unchecks the other.
+        /// </summary>
+        private void OnOptionCheckedChanged(object sender, CheckedChangedEventArgs e)
+        {
+            SingleChoiceHelper.Choose(sender, e, new[] { ImportPostsCheckBox, DoNotImportPostsCheckBox });
         }
     }
 }

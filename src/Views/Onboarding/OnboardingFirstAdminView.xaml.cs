@@ -1,4 +1,6 @@
+using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.ViewModels.Onboarding;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Ralvavik.Belnetix.Views.Onboarding
@@ -16,6 +18,14 @@ namespace Ralvavik.Belnetix.Views.Onboarding
         {
             // Builds the page from its compiled XAML before any control is touched.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each setting is one choice: checking an option unchecks the other options of that setting.
+        /// </summary>
+        private void OnOptionCheckedChanged(object sender, CheckedChangedEventArgs e)
+        {
+            SingleChoiceHelper.Choose(sender, e, new[] { AllowCreateGroup, AllowCreateGroupWithAssessment, RejectCreateGroup }, new[] { AllowDirectAccessWithDomain, AllowAccessWithAssessment, RejectDirectAccess });
         }
     }
 }
