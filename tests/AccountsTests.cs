@@ -72,7 +72,7 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Run(codes.SendForgotSchoolCodeCommand);
             Assert.Contains("De Regenboog: regenboog", LastMailTo("piet@mail.test"));
             Assert.Contains("Eikenhof: eikenhof", LastMailTo("piet@mail.test"));
-            Assert.True(_fixture.Saw("SchoolCodeForgotMailSentMessage"));
+            Assert.True(_fixture.Saw("The school code was sent to piet@mail.test."));
 
             login.TenancyName = "regenboog";
             await _fixture.Run(login.GoToLoginViewCommand);
@@ -281,7 +281,7 @@ namespace Ralvavik.Belnetix.Tests
 
             await _fixture.SignInAsync("regenboog", "tom", "Carer123!");
             await _fixture.Until(() => _fixture.Top is RejectedGroupMemberView);
-            Assert.Equal("RejectedGroupMemberMessage", _fixture.ViewModel<RejectedGroupMemberViewModel>().RejectedGroupMemberMessage);
+            Assert.Equal("Your request to join Groep 5B was turned down.", _fixture.ViewModel<RejectedGroupMemberViewModel>().RejectedGroupMemberMessage);
 
             await _fixture.SignInAsync("regenboog", "kees", "Teacher123!", false);
             await _fixture.Until(() => _fixture.Top is WelcomeCreateGroupView);
@@ -319,7 +319,7 @@ namespace Ralvavik.Belnetix.Tests
             var accounts = DependencyResolver.Resolve<IAccountService>();
             Assert.False(await accounts.CheckPasswordForComplexity("abc"));
             Assert.True(_fixture.Saw("PasswordComplexity_RequireDigit_Hint"));
-            Assert.True(_fixture.Saw("PasswordComplexity_RequiredLength_Hint"));
+            Assert.True(_fixture.Saw("The password needs at least 8 characters."));
             Assert.True(await accounts.CheckPasswordForComplexity("Sterk123"));
         }
     }

@@ -182,7 +182,7 @@ namespace Ralvavik.Belnetix.Tests
                 Assert.True(post.VideoLimitReached);
                 var posts = _fixture.Store.Posts.Count;
                 await _fixture.Run(post.PublishPostOrConceptPostCommand);
-                Assert.True(_fixture.Saw("PercentageLimitVideoMBWarning"));
+                Assert.True(_fixture.Saw("of this week's video limit used: this video is too large."));
                 Assert.Equal(posts, _fixture.Store.Posts.Count);
 
                 post.RemoveMediaCommand.Execute(post.MediaAttachments.Single());

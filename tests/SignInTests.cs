@@ -53,7 +53,7 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Run(login.GoToTenancyViewCommand);
             login.TenancyName = "nietbestaand";
             await _fixture.Run(login.GoToLoginViewCommand);
-            Assert.True(_fixture.Saw("ThereIsNoTenantDefinedWithName"));
+            Assert.True(_fixture.Saw("There is no school with the code nietbestaand."));
             Assert.True(login.IsTenancyViewVisible);
 
             login.TenancyName = "regenboog";

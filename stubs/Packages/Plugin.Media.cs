@@ -64,7 +64,7 @@ namespace Plugin.Media
 
     /// <summary>
     /// Every capability is there; each photo is a file on this machine whose path is typed at
-    /// the screen. A blank answer is a cancelled camera or gallery (null).
+    /// the screen. A blank answer, or a path with no file, is a cancelled camera or gallery (null).
     /// </summary>
     public class MediaImplementation
     {
@@ -83,7 +83,7 @@ namespace Plugin.Media
         private static async Task<MediaFile> AskAsync(string prompt)
         {
             var answer = (await Screen.Ask(prompt))?.Trim();
-            return string.IsNullOrEmpty(answer) ? null : new MediaFile(System.IO.Path.GetFullPath(answer));
+            return string.IsNullOrEmpty(answer) || !File.Exists(answer) ? null : new MediaFile(System.IO.Path.GetFullPath(answer));
         }
     }
 }

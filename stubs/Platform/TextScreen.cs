@@ -1,12 +1,17 @@
 // Stand-in for the phone's renderer: prints the page on top as lines of text and takes typed
-// commands (tap, type, pick, menu, back, link, show, quit). Dialogs of the UserDialogs stand-in
-// read their answer as the next typed line.
+// commands (tap, type, pick, menu, back, link, open, show, quit). Dialogs of the UserDialogs
+// stand-in read their answer as the next typed line.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Ralvavik.Belnetix.Core.Dependency;
+using Ralvavik.Belnetix.Services.Modal;
+using Ralvavik.Belnetix.Services.Navigation;
+using Ralvavik.Belnetix.Services.Pages;
+using Ralvavik.Belnetix.Views;
 using Xamarin.Forms;
 
 namespace StandIn.Platform
@@ -122,8 +127,11 @@ namespace StandIn.Platform
                 case "link":
                     Application.Current.SendOnAppLinkRequestReceived(new Uri(rest));
                     break;
+                case "open":
+                    await OpenAsync(rest);
+                    break;
                 default:
-                    _screen.WriteLine("Commands: tap <text>, type <placeholder or name> <text>, pick <row>, menu, back, link <url>, show, quit");
+                    _screen.WriteLine("Commands: tap [#row] <text>, type [#row] <placeholder or name> <text>, pick <row>, menu, back, link <url>, open <view> [parameter], show, quit");
                     break;
             }
         }
@@ -258,8 +266,16 @@ namespace StandIn.Platform
                     return;
             }
 
+            // The items of a bindable layout are rows too, numbered as those of a list.
+            var items = BindableLayout.GetItemsSource(view) != null;
             foreach (var child in Children(view).ToList())
             {
+                if (items && child.IsVisible)
+                {
+                    _rows.Add((view, child.BindingContext, child, null));
+                    _output.WriteLine(indent + "  #" + _rows.Count);
+                }
+
                 Print(child, indent + "  ");
             }
         }
@@ -432,10 +448,16 @@ namespace StandIn.Platform
         private void Tap(string text)
         {
             Render(TextWriter.Null);
-            var match = _tappable.FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (!TakeRow(ref text, out var row))
+            {
+                return;
+            }
+
+            var tappable = _tappable.Where(t => row == null || Within(t.Element, row)).ToList();
+            var match = tappable.FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase));
             if (match.Element == null)
             {
-                match = _tappable.FirstOrDefault(t => t.Text != null && t.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase));
+                match = tappable.FirstOrDefault(t => t.Text != null && t.Text.StartsWith(text, StringComparison.OrdinalIgnoreCase));
             }
 
             switch (match.Element)
@@ -463,13 +485,55 @@ namespace StandIn.Platform
         }
 
         /// <summary>
+        /// Takes "#n" off the start of a command's text: row n as show numbers it, else the whole
+        /// page (null). False, and said so, when there is no such row.
+        /// </summary>
+        private bool TakeRow(ref string text, out View row)
+        {
+            row = null;
+            if (!text.StartsWith("#"))
+            {
+                return true;
+            }
+
+            var mark = text.Split(' ')[0];
+            text = text.Substring(mark.Length).Trim();
+            if (!int.TryParse(mark.Substring(1), out var number) || number < 1 || number > _rows.Count || _rows[number - 1].Row == null)
+            {
+                _screen.WriteLine("No row " + mark.Substring(1));
+                return false;
+            }
+
+            row = _rows[number - 1].Row;
+            return true;
+        }
+
+        private static bool Within(Element element, Element row)
+        {
+            for (; element != null; element = element.Parent)
+            {
+                if (element == row)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Sets an entry, editor, search bar, picker, date, time, switch or check box found by its
-        /// placeholder, title or x:Name.
+        /// placeholder, title or x:Name; with "#n" first, the one in row n.
         /// </summary>
         private void Type(string rest)
         {
-            var page = TopPage();
-            var all = Descendants(page).ToList();
+            Render(TextWriter.Null);
+            if (!TakeRow(ref rest, out var row))
+            {
+                return;
+            }
+
+            var all = Descendants(row ?? (Element)TopPage()).ToList();
             View target = null;
             var value = rest;
             foreach (var view in all.Where(v => v.IsVisible))
@@ -578,6 +642,34 @@ namespace StandIn.Platform
             foreach (var gesture in row?.GestureRecognizers.OfType<TapGestureRecognizer>() ?? Enumerable.Empty<TapGestureRecognizer>())
             {
                 gesture.Command?.Execute(gesture.CommandParameter);
+            }
+        }
+
+        /// <summary>
+        /// Stands in for the caller the app lacks for some of its views: opens the named view
+        /// through the app's services, with the rest of the line (if any) as its parameter. Views
+        /// whose view models close themselves as a modal open as one, the others as the detail page.
+        /// </summary>
+        private async Task OpenAsync(string rest)
+        {
+            var name = rest.Split(' ')[0];
+            var parameter = rest.Substring(name.Length).Trim();
+            var view = typeof(IXamarinView).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(IXamarinView).IsAssignableFrom(t));
+            if (view == null)
+            {
+                _screen.WriteLine("No view called: " + name);
+                return;
+            }
+
+            var navigationParameter = parameter == "" ? null : parameter;
+            if (new[] { "ImportView", "OnboardingFirstAdminView", "ProfilePictureView" }.Contains(name))
+            {
+                var page = await DependencyResolver.Resolve<IPageService>().CreatePage(view, navigationParameter);
+                await DependencyResolver.Resolve<IModalService>().ShowModalAsync(page);
+            }
+            else
+            {
+                await DependencyResolver.Resolve<INavigationService>().SetDetailPageAsync(view, navigationParameter);
             }
         }
 
