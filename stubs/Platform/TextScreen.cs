@@ -385,6 +385,9 @@ namespace StandIn.Platform
         {
             switch (view)
             {
+                case Label label when label.TextType == TextType.Html && label.Text != null:
+                    // As a phone renders it: the text without its tags.
+                    return System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(label.Text, "<[^>]*>", ""));
                 case Label label:
                     return string.IsNullOrEmpty(label.Text) ? label.FormattedText?.ToString() : label.Text;
                 case Button button:
