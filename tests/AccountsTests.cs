@@ -43,6 +43,16 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Until(() => _fixture.Top.GetType() == page && _fixture.Top != before);
         }
 
+        /// <summary>Asks the school's server for a reset mail, as the school's website does.</summary>
+        private static async Task SendPasswordResetCodeAsync(int tenantId, string email)
+        {
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Abp.TenantId", tenantId.ToString());
+                await http.PostAsync(ApiUrlConfig.BaseUrl + "api/services/app/Account/SendPasswordResetCode", new StringContent("{\"emailAddress\":\"" + email + "\"}", Encoding.UTF8, "application/json"));
+            }
+        }
+
         /// <summary>The login screen up to the user name step, or with no school only to the school code step.</summary>
         private async Task<LoginViewModel> LoginScreenAsync(bool parent, string school)
         {
@@ -94,11 +104,7 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.StartAppAsync();
             var user = new User { Id = Store.NextId(), TenantId = 1, UserName = "lies", Name = "Lies", Surname = "Kok", EmailAddress = "lies@mail.test", Password = "Oud12345!", Roles = { "Carer" } };
             Store.Users.Add(user);
-            using (var http = new HttpClient())
-            {
-                http.DefaultRequestHeaders.Add("Abp.TenantId", "1");
-                await http.PostAsync(ApiUrlConfig.BaseUrl + "api/services/app/Account/SendPasswordResetCode", new StringContent("{\"emailAddress\":\"lies@mail.test\"}", Encoding.UTF8, "application/json"));
-            }
+            await SendPasswordResetCodeAsync(1, "lies@mail.test");
 
             var link = LastMailTo("lies@mail.test");
             await OpenLinkAsync(link, typeof(ResetPasswordModalView));
@@ -132,11 +138,7 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.SignInAsync("regenboog", "marie", "Carer123!");
             await _fixture.Until(() => _fixture.Top is TimelineView);
             var piet = Store.Users.Single(u => u.TenantId == 2 && u.UserName == "piet");
-            using (var http = new HttpClient())
-            {
-                http.DefaultRequestHeaders.Add("Abp.TenantId", "2");
-                await http.PostAsync(ApiUrlConfig.BaseUrl + "api/services/app/Account/SendPasswordResetCode", new StringContent("{\"emailAddress\":\"piet@mail.test\"}", Encoding.UTF8, "application/json"));
-            }
+            await SendPasswordResetCodeAsync(2, "piet@mail.test");
 
             await OpenLinkAsync(LastMailTo("piet@mail.test"), typeof(ResetPasswordModalView));
             var reset = _fixture.ViewModel<ResetPasswordModalViewModel>();

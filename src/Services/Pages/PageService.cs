@@ -16,7 +16,7 @@ namespace Ralvavik.Belnetix.Services.Pages
     /// </summary>
     public class PageService : IPageService, ISingletonDependency
     {
-        private readonly List<Page> _shownPages = new List<Page>();
+        private readonly HashSet<Page> _shownPages = new HashSet<Page>();
 
         public Page MainPage
         {
@@ -32,13 +32,7 @@ namespace Ralvavik.Belnetix.Services.Pages
                 // A shown page that can no longer be reached is gone for good, with every page that
                 // left with it (a replaced detail or main stack); their view models then let go of
                 // their subscriptions.
-                page.Appearing += (sender, args) =>
-                {
-                    if (!_shownPages.Contains(page))
-                    {
-                        _shownPages.Add(page);
-                    }
-                };
+                page.Appearing += (sender, args) => _shownPages.Add(page);
                 page.Disappearing += (sender, args) => ReleaseLeftPages();
                 await viewModel.InitializeAsync(navigationParameter);
             }
