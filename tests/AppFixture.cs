@@ -13,6 +13,8 @@ using Ralvavik.Belnetix.Core.Dependency;
 using Ralvavik.Belnetix.Services.Navigation;
 using Ralvavik.Belnetix.Services.Storage;
 using Ralvavik.Belnetix.ViewModels;
+using Ralvavik.Belnetix.Views;
+using Ralvavik.Belnetix.Views.Timeline;
 using StandIn;
 using StandIn.Platform;
 using StandIn.Server;
@@ -146,6 +148,20 @@ namespace Ralvavik.Belnetix.Tests
             login.UserName = user;
             login.Password = password;
             await Run(login.LoginUserCommand);
+        }
+
+        /// <summary>Adds a stored carer account from the side menu and waits until it is the current one.</summary>
+        public async Task AddSecondAccountAsync(string school, string user)
+        {
+            Answers.Enqueue("2");
+            await Run(Menu.AddAccountCommand);
+            await Until(() => Top is LocalAccountView);
+            var add = ViewModel<LocalAccountViewModel>();
+            add.TenancyName = school;
+            add.UserName = user;
+            add.Password = "Carer123!";
+            await Run(add.SaveUserCommand);
+            await Until(() => Top is TimelineView && Menu.AccountsMenuItems.Count == 2);
         }
 
         /// <summary>The side menu's view model of the signed-in app.</summary>

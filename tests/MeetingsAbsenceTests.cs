@@ -8,6 +8,7 @@ using Ralvavik.Belnetix.ViewModels.MeetingPlanner;
 using Ralvavik.Belnetix.Views;
 using Ralvavik.Belnetix.Views.AbsenceReporter;
 using Ralvavik.Belnetix.Views.MeetingPlanner;
+using Ralvavik.Belnetix.Views.Timeline;
 using StandIn.Server;
 using Xunit;
 
@@ -105,6 +106,27 @@ namespace Ralvavik.Belnetix.Tests
             // Opened again, the list no longer offers the taken slot.
             list = await OpenMeetingsAsync("marie", "Carer123!");
             Assert.Equal(new[] { round.Slots[1].Id }, list.CarerMeetings.Single(m => m.Id == round.Meetings[1].Id).Slots.Select(s => s.Id));
+        }
+
+        [Fact]
+        public async Task A_meeting_list_left_open_under_an_account_switch_leaves_the_other_accounts_pick_alone()
+        {
+            var round = AddRound();
+            await _fixture.SignInAsync("regenboog", "piet", "Carer123!");
+            await _fixture.Until(() => _fixture.Top is TimelineView);
+            await _fixture.AddSecondAccountAsync("regenboog", "marie");
+            await _fixture.OpenFromMenuAsync(typeof(MeetingPlannerListView));
+
+            await _fixture.Run(_fixture.Menu.AccountItemSelectedCommand, _fixture.Menu.AccountsMenuItems.Single(a => !a.IsCurrentAccount));
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Piet Jansen");
+            await _fixture.OpenFromMenuAsync(typeof(MeetingPlannerListView));
+            var list = _fixture.ViewModel<MeetingPlannerListViewModel>();
+            await _fixture.Until(() => list.IsNotBusy && list.ShowCarer);
+            await PickSlotAsync(list, round.Meetings[0].Id, round.Slots[0].Id);
+
+            Assert.True(list.CarerMeetings.Single(m => m.Id == round.Meetings[0].Id).HasSlotId);
+            Assert.Equal(round.Slots[0].Id, round.Meetings[0].SlotId);
+            Assert.Null(round.Meetings[1].SlotId);
         }
 
         [Fact]

@@ -65,26 +65,12 @@ namespace Ralvavik.Belnetix.Tests
             Assert.IsType<LoginView>(_fixture.Top);
         }
 
-        /// <summary>Adds a stored carer account from the side menu and waits until it is the current one.</summary>
-        private async Task AddSecondAccountAsync(string school, string user)
-        {
-            _fixture.Answers.Enqueue("2");
-            await _fixture.Run(_fixture.Menu.AddAccountCommand);
-            await _fixture.Until(() => _fixture.Top is LocalAccountView);
-            var add = _fixture.ViewModel<LocalAccountViewModel>();
-            add.TenancyName = school;
-            add.UserName = user;
-            add.Password = "Carer123!";
-            await _fixture.Run(add.SaveUserCommand);
-            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.AccountsMenuItems.Count == 2);
-        }
-
         [Fact]
         public async Task A_second_account_is_added_switched_to_and_forgotten_and_forgetting_the_last_logs_out()
         {
             await _fixture.SignInAsync("regenboog", "piet", "Carer123!");
             await _fixture.Until(() => _fixture.Top is TimelineView);
-            await AddSecondAccountAsync("eikenhof", "piet");
+            await _fixture.AddSecondAccountAsync("eikenhof", "piet");
             Assert.Equal("Eikenhof", _fixture.Menu.AccountsMenuItems.Single(a => a.IsCurrentAccount).TenantName);
 
             await _fixture.Run(_fixture.Menu.AccountItemSelectedCommand, _fixture.Menu.AccountsMenuItems.Single(a => !a.IsCurrentAccount));
@@ -108,7 +94,7 @@ namespace Ralvavik.Belnetix.Tests
         {
             await _fixture.SignInAsync("regenboog", "admin", "Admin123!", parent: false);
             await _fixture.Until(() => _fixture.Top is TimelineView);
-            await AddSecondAccountAsync("regenboog", "marie");
+            await _fixture.AddSecondAccountAsync("regenboog", "marie");
             await _fixture.Run(_fixture.Menu.AccountItemSelectedCommand, _fixture.Menu.AccountsMenuItems.Single(a => !a.IsCurrentAccount));
             await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.Menu.UserNameAndSurname == "Ada Admin");
             Assert.Contains(_fixture.Menu.SubMenuItems, i => i.ViewType == typeof(AdminListView));

@@ -618,7 +618,7 @@ namespace Ralvavik.Belnetix.ViewModels
                     await UserConfigurationManager.GetIfNeedsAsync();
 
                     NavigationService.ResetNavigationMenuItems();
-                    await NavigationService.SetMainPage<MainView>();
+                    await NavigationService.SetMainPage<MainView>(null, true);
                 }
             });
         }

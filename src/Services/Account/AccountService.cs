@@ -256,7 +256,7 @@ namespace Ralvavik.Belnetix.Services.Account
                 await deviceService.UpdateDeviceToken(CrossAzurePushNotification.Current.Token);
             }
 
-            await _navigationService.SetMainPage<MainView>();
+            await _navigationService.SetMainPage<MainView>(null, true);
         }
 
         public async Task LoginUserAsync(bool removedCurrentAccount, bool switchedCurrentAccount = false)
@@ -327,7 +327,7 @@ namespace Ralvavik.Belnetix.Services.Account
             _applicationContext.Configuration = null;
             await UserConfigurationManager.GetIfNeedsAsync();
             _navigationService.ResetNavigationMenuItems();
-            await _navigationService.SetMainPage<MainView>();
+            await _navigationService.SetMainPage<MainView>(null, true);
         }
 
         private async Task FailedLogin(Exception arg, bool removedCurrentAccount, bool switchedCurrentAccount)
