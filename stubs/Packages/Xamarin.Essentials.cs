@@ -173,12 +173,13 @@ namespace Xamarin.Essentials
     public static class FilePicker
     {
         /// <summary>
-        /// Asks for a file path on this machine; a blank answer is a cancelled picker (null).
+        /// Asks for a file path on this machine; a blank answer, or a path with no file, is a
+        /// cancelled picker (null).
         /// </summary>
         public static async Task<FileResult> PickAsync(PickOptions options = null)
         {
             var answer = (await Screen.Ask($"[file] {options?.PickerTitle ?? "Pick a file"}: type a file path (blank to cancel)"))?.Trim();
-            return string.IsNullOrEmpty(answer) ? null : new FileResult(Path.GetFullPath(answer));
+            return string.IsNullOrEmpty(answer) || !File.Exists(answer) ? null : new FileResult(Path.GetFullPath(answer));
         }
     }
 

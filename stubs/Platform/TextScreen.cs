@@ -539,7 +539,7 @@ namespace StandIn.Platform
             var all = Descendants(row ?? (Element)TopPage()).ToList();
             View target = null;
             var value = rest;
-            foreach (var view in all.Where(v => v.IsVisible))
+            foreach (var view in all.Where(v => v.IsVisible && v is InputView or Picker or DatePicker or TimePicker or Switch or CheckBox))
             {
                 var name = view is Entry e ? e.Placeholder : view is Editor ed ? ed.Placeholder : view is SearchBar sb ? sb.Placeholder : view is Picker p ? p.Title : null;
                 foreach (var key in new[] { name, view.StyleId, Name(view, null) }.Where(k => !string.IsNullOrEmpty(k)))
@@ -588,6 +588,21 @@ namespace StandIn.Platform
                     break;
                 case Switch toggle:
                     toggle.IsToggled = value == "on";
+                    break;
+                case CheckBox checkBox when checkBox.InputTransparent:
+                    // The box takes no touch of its own: on the phone the touch goes to the tap of
+                    // the view it lies in, which ticks or unticks it.
+                    var under = checkBox.Parent as View;
+                    while (under != null && !under.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    {
+                        under = under.Parent as View;
+                    }
+
+                    foreach (var gesture in checkBox.IsChecked == (value == "on") ? Enumerable.Empty<TapGestureRecognizer>() : under?.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    {
+                        gesture.Command?.Execute(gesture.CommandParameter);
+                    }
+
                     break;
                 case CheckBox checkBox:
                     checkBox.IsChecked = value == "on";
@@ -664,7 +679,8 @@ namespace StandIn.Platform
                 return;
             }
 
-            var navigationParameter = parameter == "" ? null : parameter;
+            // The profile picture view takes the picture's bytes, read here from the file named.
+            object navigationParameter = parameter == "" ? null : name == "ProfilePictureView" ? File.ReadAllBytes(parameter) : parameter;
             if (new[] { "ImportView", "OnboardingFirstAdminView", "ProfilePictureView" }.Contains(name))
             {
                 var page = await DependencyResolver.Resolve<IPageService>().CreatePage(view, navigationParameter);
