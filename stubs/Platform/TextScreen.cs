@@ -472,18 +472,23 @@ namespace StandIn.Platform
                     ((IMenuItemController)item).Activate();
                     break;
                 case View view:
-                    foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-                    {
-                        if (gesture.Command?.CanExecute(gesture.CommandParameter) ?? false)
-                        {
-                            gesture.Command.Execute(gesture.CommandParameter);
-                        }
-                    }
-
+                    SendTap(view);
                     break;
                 default:
                     _screen.WriteLine("Nothing enabled to tap: " + text);
                     break;
+            }
+        }
+
+        /// <summary>Runs the view's tap gestures whose commands can run, as a finger on it would.</summary>
+        private static void SendTap(View view)
+        {
+            foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            {
+                if (gesture.Command?.CanExecute(gesture.CommandParameter) ?? false)
+                {
+                    gesture.Command.Execute(gesture.CommandParameter);
+                }
             }
         }
 
@@ -598,9 +603,9 @@ namespace StandIn.Platform
                         under = under.Parent as View;
                     }
 
-                    foreach (var gesture in checkBox.IsChecked == (value == "on") ? Enumerable.Empty<TapGestureRecognizer>() : under?.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    if (under != null && checkBox.IsChecked != (value == "on"))
                     {
-                        gesture.Command?.Execute(gesture.CommandParameter);
+                        SendTap(under);
                     }
 
                     break;
