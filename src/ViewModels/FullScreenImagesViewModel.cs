@@ -160,8 +160,8 @@ namespace Ralvavik.Belnetix.ViewModels
 
                 if (permissionResult)
                 {
-                    var webClient = new WebClient();
-                    var bytes = webClient.DownloadData(CurrentMedia.DownloadUrl);
+                    using var webClient = new WebClient();
+                    var bytes = await webClient.DownloadDataTaskAsync(CurrentMedia.DownloadUrl);
                     var fileManager = DependencyService.Resolve<IFileManager>();
                     await fileManager.SaveAndOpenMedia(bytes, CurrentMedia.Filename, CurrentMedia.IsImage);
                 }

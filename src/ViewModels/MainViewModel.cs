@@ -214,10 +214,15 @@ namespace Ralvavik.Belnetix.ViewModels
                 }
             });
 
-            // This handler requires a group item in SubMenuItems, because First throws when there
-            // is none. A zero count only hides the badge and leaves BadgeCount at its last value.
+            // Without a group item in SubMenuItems the message is ignored. A zero count only hides
+            // the badge and leaves BadgeCount at its last value.
             MessagingCenter.Instance.SubscribeSafe<NotificationHandlers, int>(this, MessagingCenterKeys.GroupBadgeCountUpdated, (sender, badgeCount) =>
             {
+                if (!SubMenuItems.Any(m => m.IsGroupMenuItem))
+                {
+                    return;
+                }
+
                 if (badgeCount == 0)
                 {
                     var groupMenuItem = SubMenuItems.First(m => m.IsGroupMenuItem);
@@ -358,8 +363,8 @@ namespace Ralvavik.Belnetix.ViewModels
 
         /// <summary>
         /// Null bytes mean there is nothing to upload. The image is resized before upload, then the
-        /// stored user and the context get the same URL. IsDefaultProfilePicture becomes false,
-        /// which re-enables the delete option.
+        /// stored user and the context get the same URL; a failed upload changes neither.
+        /// IsDefaultProfilePicture becomes false, which re-enables the delete option.
         /// </summary>
         private async Task OnCropCompleted(byte[] croppedImageBytes, string fileName)
         {
@@ -368,8 +373,12 @@ namespace Ralvavik.Belnetix.ViewModels
                 return;
             }
 
-            var resizedImage = await ResizeImageAsync(croppedImageBytes);
+            using var resizedImage = await ResizeImageAsync(croppedImageBytes);
             var profilePictureUrl = LocalhostHelper.ChangeLocalHost(await SaveProfilePhoto(resizedImage.GetAllBytes(), fileName));
+            if (profilePictureUrl == null)
+            {
+                return;
+            }
 
             var dataStorageUser = _dataStorageService.GetCurrentDataStorageUser();
             dataStorageUser.LoginInfo.User.ProfilePictureUrl = profilePictureUrl;
@@ -443,8 +452,14 @@ namespace Ralvavik.Belnetix.ViewModels
                 return;
             }
 
-            await photoTaken(photo);
-            photo.Dispose();
+            try
+            {
+                await photoTaken(photo);
+            }
+            finally
+            {
+                photo.Dispose();
+            }
         }
 
         /// <summary>

@@ -256,7 +256,8 @@ namespace Ralvavik.Belnetix.ViewModels
             var cameraController = new CameraController();
             // The size limit is checked after this resize (max 700 px, quality 80), so the
             // compressed bytes are what must fit.
-            var photo = await cameraController.TakePhoto(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+            // Disposed whether the photo was uploaded, rejected or its upload failed.
+            using var photo = await cameraController.TakePhoto(new Plugin.Media.Abstractions.StoreCameraMediaOptions
             {
                 DefaultCamera = Plugin.Media.Abstractions.CameraDevice.Rear,
                 PhotoSize = Plugin.Media.Abstractions.PhotoSize.MaxWidthHeight,
@@ -286,10 +287,6 @@ namespace Ralvavik.Belnetix.ViewModels
                         Type = 1
                     });
                 }
-
-
-                // Disposed whether the photo was uploaded or rejected.
-                photo.Dispose();
             }
         }
 

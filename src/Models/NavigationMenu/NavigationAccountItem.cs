@@ -39,6 +39,7 @@ namespace Ralvavik.Belnetix.Models.NavigationMenu
             {
                 _isCurrentAccount = value;
                 OnPropertyChanged(nameof(IsCurrentAccount));
+                OnPropertyChanged(nameof(FrameColor));
             }
         }
 

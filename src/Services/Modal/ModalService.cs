@@ -60,8 +60,14 @@ namespace Ralvavik.Belnetix.Services.Modal
             var main = _pageService.MainPage;
             if (main is NavigationPage mainPage)
             {
-                _isNavigating = false;
-                return await mainPage.Navigation.PopModalAsync();
+                try
+                {
+                    return await mainPage.Navigation.PopModalAsync();
+                }
+                finally
+                {
+                    _isNavigating = false;
+                }
             }
 
             _isNavigating = false;

@@ -132,36 +132,41 @@ namespace Ralvavik.Belnetix.Services.Navigation
                 return;
             }
 
-            // Logged before the new page is created, so the current detail page is reported as the
-            // previous page.
-            AppCenterLog(currentPage, viewType);
-
-            Page newPage = await _pageService.CreatePage(viewType, navigationParameter);
-
-            // pushToStack pushes onto the detail's own stack and leaves the menu history
-            // untouched; otherwise the whole detail is replaced.
-            if (pushToStack && (navPage = masterDetailPage.Detail as NavigationPage) != null)
+            try
             {
-                await navPage.PushAsync(newPage);
-            }
-            else
-            {
-                // Back navigation passes false here so that returning to a menu page does not
-                // record it again.
-                if (masterDetailPage.Detail is NavigationPage navigationPage && pushToMenuNavigationHistory)
+                // Logged before the new page is created, so the current detail page is reported as the
+                // previous page.
+                AppCenterLog(currentPage, viewType);
+
+                Page newPage = await _pageService.CreatePage(viewType, navigationParameter);
+
+                // pushToStack pushes onto the detail's own stack and leaves the menu history
+                // untouched; otherwise the whole detail is replaced.
+                if (pushToStack && (navPage = masterDetailPage.Detail as NavigationPage) != null)
                 {
-                    Type currentView = navigationPage.CurrentPage.GetType();
-                    PushCurrentViewToMenuNavigationHistory(currentView);
+                    await navPage.PushAsync(newPage);
                 }
-
-                masterDetailPage.Detail = new NavigationPage(newPage)
+                else
                 {
-                    BarBackgroundColor = (Color)((App)Application.Current).Resources["DigiGreen"],
-                    BarTextColor = Color.White
-                };
-            }
+                    // Back navigation passes false here so that returning to a menu page does not
+                    // record it again.
+                    if (masterDetailPage.Detail is NavigationPage navigationPage && pushToMenuNavigationHistory)
+                    {
+                        Type currentView = navigationPage.CurrentPage.GetType();
+                        PushCurrentViewToMenuNavigationHistory(currentView);
+                    }
 
-            _isNavigating = false;
+                    masterDetailPage.Detail = new NavigationPage(newPage)
+                    {
+                        BarBackgroundColor = (Color)((App)Application.Current).Resources["DigiGreen"],
+                        BarTextColor = Color.White
+                    };
+                }
+            }
+            finally
+            {
+                _isNavigating = false;
+            }
         }
 
         private void PushCurrentViewToMenuNavigationHistory(Type currentView)
