@@ -175,6 +175,24 @@ namespace Ralvavik.Belnetix.Tests
             await Until(() => Top.GetType() == viewType);
         }
 
+        /// <summary>Runs the action with the server out of reach, as on a phone that lost its connection.</summary>
+        public async Task OfflineAsync(Func<Task> action)
+        {
+            var server = ApiUrlConfig.BaseUrl;
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            ApiUrlConfig.BaseUrl = "http://" + closed.LocalEndpoint + "/";
+            closed.Stop();
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                ApiUrlConfig.BaseUrl = server;
+            }
+        }
+
         public bool Saw(string text)
         {
             lock (Printed)

@@ -181,20 +181,21 @@ namespace Ralvavik.Belnetix.ViewModels
                 await WebRequestExecuter.Execute(async () =>
                 {
                     await _feedbackAppService.SendFeedBack(input);
+                }, async () =>
+                {
+                    // Clearing happens only after the send and navigation complete, so the next
+                    // report starts empty; a failed send leaves the report in place. Replacing the
+                    // collection does not notify the derived properties by itself.
+                    await _navigationService.GoBackAsync();
+
+                    UserDialogs.Instance.Toast(L.Localize("ProblemReportedSucceed"));
+
+                    FeedbackContent = "";
+                    ImagesAttachment = new ObservableRangeCollection<AttachmentModel>();
+                    RaisePropertyChanged(() => ImagesAttachment);
+                    RaisePropertyChanged(() => HasImageAttachments);
+                    RaisePropertyChanged(() => GetImagesHeight);
                 });
-
-                // Clearing happens only after the send and navigation complete, so the next report
-                // starts empty. Replacing the collection does not notify the derived properties by
-                // itself.
-                await _navigationService.GoBackAsync();
-
-                UserDialogs.Instance.Toast(L.Localize("ProblemReportedSucceed"));
-
-                FeedbackContent = "";
-                ImagesAttachment = new ObservableRangeCollection<AttachmentModel>();
-                RaisePropertyChanged(() => ImagesAttachment);
-                RaisePropertyChanged(() => HasImageAttachments);
-                RaisePropertyChanged(() => GetImagesHeight);
             });
         }
 
