@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Attachment.Dto;
 using Ralvavik.Belnetix.Controls;
 using Ralvavik.Belnetix.Models.Timeline;
@@ -86,6 +87,42 @@ namespace Ralvavik.Belnetix.Tests
             Assert.Equal("Koorweek 7", Assert.Single(timeline.Posts).Title);
             await _fixture.Run(timeline.RefreshCommand);
             Assert.Equal(10, timeline.Posts.Count);
+        }
+
+        [Fact]
+        public async Task Paging_goes_on_after_a_failed_page_and_hiding_drafts_keeps_the_group_filter()
+        {
+            for (var i = 1; i <= 12; i++)
+            {
+                AddPost(2, 1, "Rekenweek " + i, DateTime.UtcNow.AddMinutes(-i));
+            }
+
+            await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
+            await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.ViewModel<TimelineViewModel>().Posts.Count == 10);
+            var timeline = _fixture.ViewModel<TimelineViewModel>();
+            var server = ApiUrlConfig.BaseUrl;
+            ApiUrlConfig.BaseUrl = "http://127.0.0.1:1/";
+            try
+            {
+                await _fixture.Run(timeline.ItemAppearingCommand);
+            }
+            finally
+            {
+                ApiUrlConfig.BaseUrl = server;
+            }
+
+            await _fixture.Run(timeline.ItemAppearingCommand);
+            Assert.True(timeline.Posts.Count > 10);
+
+            await _fixture.Run(timeline.OpenSelectionModalCommand);
+            await _fixture.Until(() => _fixture.Top is SelectionModalView);
+            var selection = _fixture.ViewModel<SelectionModalViewModel>();
+            await _fixture.Run(selection.SaveCommand, selection.Items.Single(i => i.DisplayText == "Groep 5B"));
+            await _fixture.Until(() => _fixture.Top is TimelineView && timeline.SelectedGroupFilter.GroupName == "Groep 5B" && timeline.Posts.Any());
+            timeline.ShowConceptPosts = false;
+            await _fixture.Run(timeline.ShowConceptPostsChangedCommand);
+            Assert.NotEmpty(timeline.Posts);
+            Assert.All(timeline.Posts, p => Assert.Contains("Groep 5B", p.GroupNames));
         }
 
         [Fact]

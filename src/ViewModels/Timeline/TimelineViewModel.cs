@@ -399,10 +399,11 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                 },
                 finallyAction: () =>
                 {
-                    // Runs on success and on failure, so a failed request does not leave refresh
-                    // or search blocked.
+                    // Runs on success and on failure, so a failed request does not leave paging,
+                    // refresh or search blocked.
                     IsRefreshing = false;
                     _isSearching = false;
+                    IsBusy = false;
                 });
         }
 
@@ -435,9 +436,9 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
         {
             IsBusy = true;
             // IsRefreshing makes ProcessTimelinePosts replace the list instead of appending.
-            // FetchPostsAsync sends no group or search query.
+            // The chosen group and search query stay applied.
             IsRefreshing = true;
-            await FetchPostsAsync();
+            await LoadOnDemand();
             IsRefreshing = false;
 
             IsExpanded = false;
@@ -469,7 +470,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
             }
 
             // Clears the busy flag that ItemAppearing set. Further pages are blocked until this
-            // runs.
+            // runs, or until a failed page request ends.
             IsBusy = false;
         }
 
@@ -503,6 +504,10 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
 
         private void ProcessGroups(List<GetGroupDto> result)
         {
+            // A later metadata fetch replaces the groups instead of appending them again.
+            Groups.Clear();
+            _groupWithoutAll.Clear();
+
             var allGroupsOption = new TimelineGroupModel
             {
                 GroupName = L.Localize("AllGroups"),
@@ -847,14 +852,14 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
 
         private Task SelectionModalSelectionChanged(SelectionModalOutputDto args)
         {
-            IsBusy = true;
-            _isSearching = true;
-            IsRefreshing = true;
-
             // The "SelectionChanged" key is shared by every selection modal. Only results meant
             // for this view model type are handled.
             if (args.SubscriberViewModel != GetType())
                 return Task.CompletedTask;
+
+            IsBusy = true;
+            _isSearching = true;
+            IsRefreshing = true;
 
             // The modal is single-select, so the first id is the chosen group. An empty list
             // throws here.
