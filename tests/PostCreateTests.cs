@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Ralvavik.Belnetix.Attachment.Dto;
 using Ralvavik.Belnetix.PrivacySettings.Dto;
 using Ralvavik.Belnetix.ViewModels;
@@ -132,6 +134,53 @@ namespace Ralvavik.Belnetix.Tests
 
             await SignInAndWaitForPostsAsync("marie");
             Assert.Contains(Timeline.Posts, p => p.Id == stored.Id);
+        }
+
+        [Fact]
+        public async Task Publishing_after_a_failed_draft_save_posts_it_with_the_right_sign_up_requests_left()
+        {
+            var post = await NewPostAsync("Groep 3A");
+            var raised = new List<string>();
+            post.PropertyChanged += (sender, args) => raised.Add(args.PropertyName);
+            await _fixture.Run(post.OpenSelectionModalCommand);
+            await _fixture.Until(() => _fixture.Top is SelectionModalView);
+            var selection = _fixture.ViewModel<SelectionModalViewModel>();
+            await _fixture.Run(selection.SaveCommand, selection.Items.Single(i => i.DisplayText == "Groep 5B"));
+            await _fixture.Run(selection.SaveCommand);
+            await _fixture.Until(() => _fixture.Top is PostCreateView && post.SelectedGroups.Count == 2);
+            Assert.Contains(nameof(post.GroupsHeight), raised);
+
+            async Task<CreateOrUpdateSignUpRequestViewModel> OpenRequestAsync(ICommand command, object request = null)
+            {
+                await _fixture.Run(command, request);
+                await _fixture.Until(() => _fixture.Top is CreateOrUpdateSignUpRequestView);
+                return _fixture.ViewModel<CreateOrUpdateSignUpRequestViewModel>();
+            }
+
+            foreach (var text in new[] { "Fietsen", "Rijden", "Koken" })
+            {
+                var request = await OpenRequestAsync(post.OpenSignUpListModalCommand);
+                request.SignUpRequest.Request = text;
+                await _fixture.Run(request.SaveCommand);
+            }
+
+            await _fixture.Run((await OpenRequestAsync(post.SignUpRequestEditCommand, post.SignUpRequests[1])).CloseCommand);
+            foreach (var index in new[] { 0, 1 })
+            {
+                _fixture.Answers.Enqueue("yes");
+                await _fixture.Run((await OpenRequestAsync(post.SignUpRequestEditCommand, post.SignUpRequests[index])).DeleteCommand);
+            }
+
+            Assert.Equal("Rijden", Assert.Single(post.SignUpRequests).Request);
+
+            await _fixture.Run(post.SavePostAsConceptCommand);
+            Assert.True(_fixture.Saw("Write a message or add a file first."));
+            post.PostTitle = "Hulp bij de sportdag";
+            await _fixture.Run(post.PublishPostOrConceptPostCommand);
+            await _fixture.Until(() => _fixture.Top is TimelineView);
+            var stored = _fixture.Store.Posts.Single(p => p.Title == "Hulp bij de sportdag");
+            Assert.False(stored.IsConcept);
+            Assert.Equal("Rijden", stored.SignUpRequests.Single().Request);
         }
 
         [Fact]

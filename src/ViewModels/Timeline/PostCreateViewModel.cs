@@ -149,8 +149,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
         public bool HasOtherAttachments => OtherAttachments.Count > 0;
 
         /// <summary>
-        /// Row height is 40 when any group is selected, otherwise 0. It is refreshed when
-        /// GroupHasObjections changes.
+        /// Row height is 40 when any group is selected, otherwise 0. It is refreshed when the
+        /// selected groups or GroupHasObjections change.
         /// </summary>
         public int GroupsHeight => HasSelectedGroups ? 40 : 0;
 
@@ -171,7 +171,11 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
         public ObservableRangeCollection<TimelineGroupModel> SelectedGroups
         {
             get => _selectedGroups;
-            set => SetProperty(ref _selectedGroups, value, () => { RaisePropertyChanged(() => HasSelectedGroups); });
+            set => SetProperty(ref _selectedGroups, value, () =>
+                                                           {
+                                                               RaisePropertyChanged(() => HasSelectedGroups);
+                                                               RaisePropertyChanged(() => GroupsHeight);
+                                                           });
         }
 
         public DataUrlImageSource ProfilePicture
@@ -430,10 +434,10 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
 
             MessagingCenter.Instance.SubscribeSafe<CreateOrUpdateSignUpRequestViewModel, TimelineCreateOrEditSignUpRequestModel>(this, MessagingCenterKeys.DeleteSignUpRequest, (sender, args) =>
                                                                                                                                   {
-                                                                                                                                      // Matches on the Index stamped by SignUpRequestEdit.
-                                                                                                                                      // If nothing matches, Remove receives null and the
-                                                                                                                                      // list stays unchanged.
-                                                                                                                                      var tappedItem = SignUpRequests.FirstOrDefault(x => x.Index == args.Index);
+                                                                                                                                      // The Index stamped by SignUpRequestEdit is the item's
+                                                                                                                                      // current position, as in the save handler. Other items
+                                                                                                                                      // may still carry an older Index.
+                                                                                                                                      var tappedItem = SignUpRequests[args.Index.Value];
                                                                                                                                       SignUpRequests.Remove(tappedItem);
                                                                                                                                       RaisePropertyChanged(() => HasSignUpRequests);
                                                                                                                                   }
@@ -669,6 +673,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                 GroupHasObjections = GetGroupHasObjections();
                 RaisePropertyChanged(() => SelectedGroups);
                 RaisePropertyChanged(() => HasSelectedGroups);
+                RaisePropertyChanged(() => GroupsHeight);
             }
         }
 
@@ -729,6 +734,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                     }, null, null, true);
                 }, L.Localize("SendingPost"));
             }
+            // A draft save that failed leaves IsConcept set, so it is cleared for publishing.
+            IsConcept = false;
             return SavePostAsConceptOrPublishPost();
         }
 
@@ -1036,7 +1043,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                 // The length is read before the stream is handed to the uploader and then
                 // disposed.
                 var videoBytes = mediaStream.Length;
-                var attachment = await FileUploadHelper.UploadAsync(mediaStream, model.FileName).ConfigureAwait(false);
+                // Resumes on the calling (UI) thread, since the bound collection changes below.
+                var attachment = await FileUploadHelper.UploadAsync(mediaStream, model.FileName);
                 if (attachment.IsVideo)
                 {
                     // Adds this upload to the weekly video counter, so that the percentage and
