@@ -24,7 +24,7 @@ namespace Ralvavik.Belnetix.Models.Timeline
         public bool IsSelected { get => Selected; set { Selected = value; OnPropertyChanged("IsSelected"); } }
 
         private bool _isEditAndIsConcept;
-        public bool IsEditAndIsConcept { get => _isEditAndIsConcept; set { _isEditAndIsConcept = value; OnPropertyChanged("IsEditAndIsConcept"); } }
+        public bool IsEditAndIsConcept { get => _isEditAndIsConcept; set { _isEditAndIsConcept = value; OnPropertyChanged("IsEditAndIsConcept"); OnPropertyChanged("GroupNameWithCross"); } }
 
         public string GroupNameWithCross
         {

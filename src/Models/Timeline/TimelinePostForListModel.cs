@@ -38,6 +38,8 @@ namespace Ralvavik.Belnetix.Models.Timeline
                 OnPropertyChanged(nameof(MediaPostAttachments));
                 OnPropertyChanged(nameof(MediaCount));
                 OnPropertyChanged(nameof(ImageRowHeight));
+                OnPropertyChanged(nameof(HasMediaAttachments));
+                OnPropertyChanged(nameof(GetMediaAttachmentHeight));
             }
         }
 

@@ -86,6 +86,7 @@ namespace Ralvavik.Belnetix.Models.Timeline
                 OnPropertyChanged(nameof(SignUpsAmount));
                 OnPropertyChanged(nameof(MaxSignUps));
                 OnPropertyChanged(nameof(AmountOfSignUps));
+                OnPropertyChanged(nameof(ShowAmountOfSignUps));
             }
         }
 

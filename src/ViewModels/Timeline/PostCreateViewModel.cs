@@ -1081,12 +1081,12 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
             }
 
             MediaAttachments.Remove(tappedItem);
+            RaisePropertyChanged(() => HasVideos);
             // HasMediaAttachments and the objection state can only change when the list becomes
             // empty, so they are refreshed only then.
             if (MediaAttachments.Count == 0)
             {
                 RaisePropertyChanged(() => HasMediaAttachments);
-                RaisePropertyChanged(() => HasVideos);
                 GroupHasObjections = GetGroupHasObjections();
             }
         }

@@ -425,7 +425,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                                     ProfilePicture = _applicationContext.LoginInfo.User.ProfilePictureUrl
                                 });
 
-                                Post.UserToPostLikes.OrderBy(utpl => utpl.FullName);
+                                Post.UserToPostLikes = Post.UserToPostLikes.OrderBy(utpl => utpl.FullName).ToList();
                             }
                             else
                             {

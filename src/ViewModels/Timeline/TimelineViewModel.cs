@@ -659,9 +659,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
         {
             try
             {
-                // TimeSpan.Seconds is the seconds component only (0–59). For example, 2 min 5 s
-                // yields 5.
-                var seconds = DateTime.Now.Subtract(startTime).Seconds;
+                // The whole time spent in seconds. For example, 2 min 5 s yields 125.
+                var seconds = (int)DateTime.Now.Subtract(startTime).TotalSeconds;
 
                 // && binds tighter than ||: users who are neither admin nor staff are tracked, and
                 // so is any group admin.
