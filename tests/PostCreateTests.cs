@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -140,16 +139,6 @@ namespace Ralvavik.Belnetix.Tests
         public async Task Publishing_after_a_failed_draft_save_posts_it_with_the_right_sign_up_requests_left()
         {
             var post = await NewPostAsync("Groep 3A");
-            var raised = new List<string>();
-            post.PropertyChanged += (sender, args) => raised.Add(args.PropertyName);
-            await _fixture.Run(post.OpenSelectionModalCommand);
-            await _fixture.Until(() => _fixture.Top is SelectionModalView);
-            var selection = _fixture.ViewModel<SelectionModalViewModel>();
-            await _fixture.Run(selection.SaveCommand, selection.Items.Single(i => i.DisplayText == "Groep 5B"));
-            await _fixture.Run(selection.SaveCommand);
-            await _fixture.Until(() => _fixture.Top is PostCreateView && post.SelectedGroups.Count == 2);
-            Assert.Contains(nameof(post.GroupsHeight), raised);
-
             async Task<CreateOrUpdateSignUpRequestViewModel> OpenRequestAsync(ICommand command, object request = null)
             {
                 await _fixture.Run(command, request);

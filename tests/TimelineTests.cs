@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.Attachment.Dto;
 using Ralvavik.Belnetix.Controls;
 using Ralvavik.Belnetix.Models.Timeline;
@@ -100,17 +99,7 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.SignInAsync("regenboog", "anna", "Teacher123!", parent: false);
             await _fixture.Until(() => _fixture.Top is TimelineView && _fixture.ViewModel<TimelineViewModel>().Posts.Count == 10);
             var timeline = _fixture.ViewModel<TimelineViewModel>();
-            var server = ApiUrlConfig.BaseUrl;
-            ApiUrlConfig.BaseUrl = "http://127.0.0.1:1/";
-            try
-            {
-                await _fixture.Run(timeline.ItemAppearingCommand);
-            }
-            finally
-            {
-                ApiUrlConfig.BaseUrl = server;
-            }
-
+            await _fixture.OfflineAsync(() => _fixture.Run(timeline.ItemAppearingCommand));
             await _fixture.Run(timeline.ItemAppearingCommand);
             Assert.True(timeline.Posts.Count > 10);
 
