@@ -335,8 +335,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                 // Any exception in the block shows only the generic alert.
                 if (result)
                 {
-                    WebClient webClient = new System.Net.WebClient();
-                    var bytes = webClient.DownloadData(attachmentModel.DownloadUrl);
+                    using WebClient webClient = new System.Net.WebClient();
+                    var bytes = await webClient.DownloadDataTaskAsync(attachmentModel.DownloadUrl);
 
                     IFolder rootFolder = PCLStorage.FileSystem.Current.LocalStorage;
                     IFolder appFolder = await rootFolder.CreateFolderAsync(FolderName, CreationCollisionOption.OpenIfExists);
