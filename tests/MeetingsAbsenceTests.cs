@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ralvavik.Belnetix.ViewModels;
@@ -10,6 +11,7 @@ using Ralvavik.Belnetix.Views.AbsenceReporter;
 using Ralvavik.Belnetix.Views.MeetingPlanner;
 using Ralvavik.Belnetix.Views.Timeline;
 using StandIn.Server;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Ralvavik.Belnetix.Tests
@@ -181,6 +183,60 @@ namespace Ralvavik.Belnetix.Tests
 
             Assert.True(absences.IsRequestFromCarer);
             Assert.Contains(absences.Absences, a => a.StudentFullName == "Lotte Jansen");
+        }
+
+        /// <summary>The texts of the buttons the page shows.</summary>
+        private List<string> Buttons()
+        {
+            IEnumerable<Element> All(Element element) => element.LogicalChildren.SelectMany(c => new[] { c }.Concat(All(c)));
+            return All(_fixture.Top).OfType<Button>().Where(b => b.IsVisible).Select(b => b.Text).ToList();
+        }
+
+        [Fact]
+        public async Task A_user_with_both_roles_sees_the_switch_and_report_buttons_of_the_absence_list_shown()
+        {
+            async Task<AbsenceReporterListViewModel> OpenAbsencesAsync()
+            {
+                await _fixture.SignInAsync("regenboog", "sophie", "Teacher123!", false);
+                await _fixture.OpenFromMenuAsync(typeof(AbsenceReporterListView));
+                var absences = _fixture.ViewModel<AbsenceReporterListViewModel>();
+                await _fixture.Until(() => absences.IsNotBusy && absences.IsTeacherAndCarer);
+                return absences;
+            }
+
+            // With her child out of school, Sophie has no one to report on her children's list.
+            var link = _fixture.Store.ChildLinks.Single(l => l.CarerId == 40);
+            _fixture.Store.ChildLinks.Remove(link);
+            try
+            {
+                var students = await OpenAbsencesAsync();
+                Assert.Contains("Report absence", Buttons());
+                await _fixture.Run(students.SwitchListCommand);
+                Assert.Contains("MyStudents", Buttons());
+                Assert.DoesNotContain("Report absence", Buttons());
+            }
+            finally
+            {
+                _fixture.Store.ChildLinks.Add(link);
+            }
+
+            // Back from a report on her children's list, the switch offers her students' list.
+            var list = await OpenAbsencesAsync();
+            await _fixture.Run(list.SwitchListCommand);
+            await _fixture.Run(list.OpenCreateNewAbsenceCommand);
+            await _fixture.Until(() => _fixture.Top is AbsenceReporterCreateView && _fixture.ViewModel<AbsenceReporterCreateViewModel>().Children.Count > 1);
+            var create = _fixture.ViewModel<AbsenceReporterCreateViewModel>();
+            create.Reason = "Griep";
+            await _fixture.Run(create.OpenSelectionModalCommand);
+            var modal = _fixture.ViewModel<SelectionModalViewModel>();
+            await _fixture.Run(modal.SaveCommand, modal.Items.Single(i => i.DisplayText == "Lotte Jansen"));
+            await _fixture.Run(modal.SaveCommand);
+            await _fixture.Until(() => create.HasSelectedChildren);
+            await _fixture.Run(create.SendAbsenceCommand);
+            await _fixture.Until(() => _fixture.Top is AbsenceReporterListView && _fixture.ViewModel<AbsenceReporterListViewModel>().IsNotBusy);
+
+            Assert.True(_fixture.ViewModel<AbsenceReporterListViewModel>().IsRequestFromCarer);
+            Assert.Contains("MyStudents", Buttons());
         }
 
         [Fact]

@@ -51,6 +51,9 @@ namespace Ralvavik.Belnetix.ViewModels.AbsenceReporter
             set => SetProperty(ref _isRequestFromCarer, value, () =>
             {
                 RaisePropertyChanged(() => ThereIsNoAbsence);
+                RaisePropertyChanged(() => CanCreateAbsence);
+                RaisePropertyChanged(() => SwitchListText);
+                RaisePropertyChanged(() => StudentOrChild);
             });
         }
 
