@@ -67,6 +67,27 @@ namespace Ralvavik.Belnetix.Tests
         }
 
         [Fact]
+        public async Task A_pull_to_refresh_while_the_next_page_loads_shows_the_first_page_once()
+        {
+            var topic = Unique("Ouderavond");
+            var messages = Enumerable.Range(1, 15).Select(i => AddMessage(topic + " " + i)).ToList();
+            messages.ForEach(m => m.CreationTime = DateTime.UtcNow.AddMinutes(messages.IndexOf(m) + 1));
+            var list = await OpenMessagesAsync("piet", "Carer123!", true);
+            list.SearchQuery = topic;
+            await _fixture.Run(list.SearchCommand);
+
+            // The server is still busy with the next page when the user pulls the list down.
+            await _fixture.Store.Lock.WaitAsync();
+            var paging = _fixture.Run(list.ItemAppearingCommand);
+            await Task.Delay(500);
+            var refresh = _fixture.Run(list.RefreshCommand);
+            _fixture.Store.Lock.Release();
+            await Task.WhenAll(paging, refresh);
+
+            Assert.Equal(messages.AsEnumerable().Reverse().Take(10).Select(m => m.Title), list.Posts.Select(p => p.Title));
+        }
+
+        [Fact]
         public async Task A_recipient_reads_the_senders_comment_opens_a_file_comments_and_deletes_the_message_for_himself()
         {
             var message = AddMessage(Unique("Rooster"));

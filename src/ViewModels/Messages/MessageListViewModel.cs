@@ -136,12 +136,15 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
 
         public Task LoadPostItems()
         {
+            // Taken when the request is sent, so a page that arrives during a refresh is still
+            // appended and the refresh's answer still replaces the list.
+            var isRefreshing = IsRefreshing;
             return WebRequestExecuter.Execute(() =>
             {
                 return _messageListAppService.GetUserMessages(new GetUserMessagesInputDto
                 {
                     MaxResultCount = _amountOfItemPerLoad,
-                    SkipCount = IsRefreshing ? 0 :Posts.Count,
+                    SkipCount = isRefreshing ? 0 :Posts.Count,
                     SearchQuery = SearchQuery,
                     ShowUnreadMessagesOnly = ShowUnreadMessagesOnly
                 });
@@ -155,7 +158,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                 AllItemsAreLoaded = mappedItems.Count < _amountOfItemPerLoad;
                 // A refresh replaces the collection. Paging appends to it and raises Posts
                 // explicitly.
-                if (IsRefreshing)
+                if (isRefreshing)
                     Posts = new ObservableRangeCollection<MessageListModel>(mappedItems);
                 else
                 {
