@@ -363,9 +363,9 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
             if (!accepted) return;
             await SetBusyAsync(async () =>
             {
-                // Errors are not shown.
-                await WebRequestExecuter.Execute(() => _messageEditAppService.DeleteMessage(new EntityDto<long>(Id.Value)), showErrorsDialogs: false);
-                await NavigationService.SetDetailPageAsync(typeof(MessageListView), null);
+                // A failed delete shows its error and keeps the message open.
+                await WebRequestExecuter.Execute(() => _messageEditAppService.DeleteMessage(new EntityDto<long>(Id.Value)),
+                    () => NavigationService.SetDetailPageAsync(typeof(MessageListView), null));
             });
         }
 
@@ -425,7 +425,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
 
                 if (pickedFile != null)
                 {
-                    var stream = await pickedFile.OpenReadAsync();
+                    using var stream = await pickedFile.OpenReadAsync();
                     var attachment = await FileUploadHelper.UploadAsync(stream, pickedFile.FileName);
                     // A failed upload is reported to the user. The file is only listed if it came
                     // back with a non-zero Id.
@@ -517,6 +517,12 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
             using (photoStream)
             {
                 var attachment = await FileUploadHelper.UploadAsync(photoStream, model.FileName);
+                // An image the server refused is reported and left out of the message.
+                if (!attachment.Success)
+                {
+                    await UserDialogs.Instance.AlertAsync(attachment.Reason);
+                    return;
+                }
 
                 ImageAttachments.Add(attachment);
                 RaisePropertyChanged(() => HasImageAttachments);
