@@ -318,7 +318,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                 var ext = fileManager.DownloadLocation();
                 if (result)
                 {
-                    WebClient webClient = new WebClient();
+                    using WebClient webClient = new WebClient();
                     // The whole file is held in memory before it is written.
                     byte[] bytes = webClient.DownloadData(item.DownloadUrl);
                     var extension = "";

@@ -148,11 +148,18 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
         {
             // A new collection is assigned instead of calling Add so that the setter raises
             // HasSelectedRecipients and SelectedRecipientsHeight. The tapped item also leaves the
-            // results, so the same result row cannot be picked twice.
-            var recipients = new List<MessageSearchRecipientModel>(SelectedRecipients) {item};
+            // results, so the same result row cannot be picked twice; a recipient found again by a
+            // later search is not added a second time.
+            var recipients = new List<MessageSearchRecipientModel>(SelectedRecipients);
+            if (!recipients.Any(r => r.UserId == item.UserId && r.GroupId == item.GroupId && r.IsAllGroups == item.IsAllGroups && r.IsStudent == item.IsStudent))
+            {
+                recipients.Add(item);
+            }
+
             SelectedRecipients = new ObservableRangeCollection<MessageSearchRecipientModel>(recipients);
             SearchRecipients.Remove(item);
             RaisePropertyChanged(() => SearchRecipients);
+            RaisePropertyChanged(() => HasSearchRecipients);
         }
 
         private async Task SaveSelectedRecipients()
