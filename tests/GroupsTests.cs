@@ -120,6 +120,23 @@ namespace Ralvavik.Belnetix.Tests
         }
 
         [Fact]
+        public async Task A_teacher_edits_a_class_into_a_regular_group_without_a_school_year()
+        {
+            var (school, group) = NewSchool();
+            var detail = await OpenDetailAsync(school);
+            await _fixture.Run(detail.GoToEditGroupScreenCommand);
+            await _fixture.Until(() => _fixture.Top is CreateGroupView);
+            var edit = _fixture.ViewModel<CreateGroupViewModel>();
+
+            // Regular takes the last school year, "No school year", in place of the class's year.
+            edit.GroupTypeTappedCommand.Execute(edit.GroupTypes.Single(t => t.DisplayText == "Regular"));
+            Assert.Equal("-1", edit.Schoolyears.Single(y => y.IsSelected).Value);
+            await _fixture.Run(edit.SaveCommand);
+            await _fixture.Until(() => _fixture.Top is MyGroupDetailView);
+            Assert.Equal((0, -1), (group.GroupType, group.SchoolyearId));
+        }
+
+        [Fact]
         public async Task A_teacher_only_links_a_group_when_the_school_leaves_creating_to_admins()
         {
             var (school, _) = NewSchool(createGroupSetting: "2");

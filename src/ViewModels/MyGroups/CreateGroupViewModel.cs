@@ -226,8 +226,8 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
 
         /// <summary>
         /// Group types are single-choice: all are cleared, then the tapped one is set. "Regular"
-        /// selects the last school year and "Class" the first. Any other display text leaves school
-        /// years as they are.
+        /// selects only the last school year and "Class" only the first. Any other display text
+        /// leaves school years as they are.
         /// </summary>
         private Task GroupTypeSelected(GroupTypeModel groupType)
         {
@@ -239,10 +239,10 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
                 switch (groupType.DisplayText)
                 {
                     case "Regular":
-                        Schoolyears.Last().IsSelected = true;
+                        Schoolyears.ForEach(x => x.IsSelected = x == Schoolyears.Last());
                         break;
                     case "Class":
-                        Schoolyears.First().IsSelected = true;
+                        Schoolyears.ForEach(x => x.IsSelected = x == Schoolyears.First());
                         break;
                 }
             }
