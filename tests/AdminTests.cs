@@ -137,7 +137,7 @@ namespace Ralvavik.Belnetix.Tests
             steps.RejectCreateGroupChecked = true;
             await _fixture.Run(steps.SaveCreateGroupSettingCommand);
             await _fixture.Until(() => _fixture.Top is TimelineView);
-            Assert.Equal("2", Setting(school, DirectAccess));
+            Assert.Equal(((int)OnboardingDirectAccessEnum.WithoutSchoolDomain).ToString(), Setting(school, DirectAccess));
             Assert.Equal("2", Setting(school, CreateGroup));
         }
 

@@ -192,7 +192,7 @@ namespace Ralvavik.Belnetix.ViewModels.Onboarding
         {
             var inputDto = new OnboardingDirectAccessInputDto
             {
-                DirectAccessSetting = AllowDirectAccessWithDomainChecked ? OnboardingDirectAccessEnum.WithSchoolDomain : RejectDirectAccessChecked ? OnboardingDirectAccessEnum.OnlyWithAssessment : OnboardingDirectAccessEnum.WithoutSchoolDomain,
+                DirectAccessSetting = AllowDirectAccessWithDomainChecked ? OnboardingDirectAccessEnum.WithSchoolDomain : RejectDirectAccessChecked ? OnboardingDirectAccessEnum.WithoutSchoolDomain : OnboardingDirectAccessEnum.OnlyWithAssessment,
                 SchoolDomain = SchoolDomain
             };
 

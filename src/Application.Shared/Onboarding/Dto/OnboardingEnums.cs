@@ -9,8 +9,8 @@ namespace Ralvavik.Belnetix.Onboarding.Dto
         WithoutSchoolDomain,
         OnlyWithAssessment,
         Allowed = WithSchoolDomain,
-        Assessment = WithoutSchoolDomain,
-        Reject = OnlyWithAssessment
+        Assessment = OnlyWithAssessment,
+        Reject = WithoutSchoolDomain
     }
 
     /// <summary>
