@@ -137,7 +137,7 @@ namespace Ralvavik.Belnetix.ViewModels.Calendar
 
                     // This has to run after EventModel is mapped, because GetGroups reads
                     // EventModel.Id to ask for the groups of this event.
-                    await GetGroups().ConfigureAwait(false);
+                    await GetGroups();
 
                     if (!EventModel.ForAllGroups && Groups.Any())
                     {
@@ -334,7 +334,7 @@ namespace Ralvavik.Belnetix.ViewModels.Calendar
             SelectedGroups.Remove(group);
             // The group must exist in Groups, otherwise First throws.
             Groups.First(g => g.Id == group.Id).Selected = false;
-            SelectedGroups = SelectedGroups;
+            SelectedGroups = new ObservableRangeCollection<CalendarGroupModel>(SelectedGroups);
         }
 
         private async Task DeleteEvent()
