@@ -265,6 +265,16 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Run(modal.SaveCommand, modal.Items.Single(i => i.DisplayText == "Lotte Jansen"));
             await _fixture.Run(modal.SaveCommand);
             await _fixture.Until(() => create.HasSelectedChildren);
+
+            // Lotte's link is gone meanwhile: the server refuses the report and the form stays.
+            var link = _fixture.Store.ChildLinks.Single(l => l.CarerId == 3 && l.PupilId == 5);
+            _fixture.Store.ChildLinks.Remove(link);
+            await _fixture.Run(create.SendAbsenceCommand);
+            _fixture.Store.ChildLinks.Add(link);
+            Assert.True(_fixture.Saw("You cannot report an absence for this pupil."));
+            Assert.False(_fixture.Saw("AbsenceReportedSucceed"));
+            Assert.IsType<AbsenceReporterCreateView>(_fixture.Top);
+
             await _fixture.Run(create.SendAbsenceCommand);
             await _fixture.Until(() => _fixture.Top is AbsenceReporterListView && _fixture.ViewModel<AbsenceReporterListViewModel>().IsNotBusy);
 

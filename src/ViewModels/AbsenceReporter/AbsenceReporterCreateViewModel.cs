@@ -427,7 +427,8 @@ namespace Ralvavik.Belnetix.ViewModels.AbsenceReporter
                         return;
                     }
 
-                    await WebRequestExecuter.Execute(() => _absenceReporterAppService.CreateAbsenceReport(absence));
+                    // A refused report shows its error and ends here, so the form stays as it is.
+                    await WebRequestExecuter.Execute(() => _absenceReporterAppService.CreateAbsenceReport(absence), throwExceptions: true);
                 }
 
                 // Once the report is sent, the list view opens in the same carer or teacher mode.
