@@ -245,6 +245,13 @@ namespace Ralvavik.Belnetix.ViewModels
                 // keeps.
                 using var photoStream = new MemoryStream(model.Bytes);
                 var attachment = await FileUploadHelper.UploadAsync(photoStream, model.FileName);
+                // An image the server refused is reported and left out of the report.
+                if (!attachment.Success)
+                {
+                    await UserDialogs.Instance.AlertAsync(attachment.Reason);
+                    return;
+                }
+
                 ImagesAttachment.Add(attachment);
                 RaisePropertyChanged(() => ImagesAttachment);
                 RaisePropertyChanged(() => HasImageAttachments);

@@ -320,7 +320,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                 {
                     using WebClient webClient = new WebClient();
                     // The whole file is held in memory before it is written.
-                    byte[] bytes = webClient.DownloadData(item.DownloadUrl);
+                    byte[] bytes = await webClient.DownloadDataTaskAsync(item.DownloadUrl);
                     var extension = "";
 
                     var rootFolder = PCLStorage.FileSystem.Current.LocalStorage;

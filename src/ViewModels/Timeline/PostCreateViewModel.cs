@@ -978,7 +978,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                                     // A cancelled picker returns null and nothing is uploaded.
                                     if (pickedFile != null)
                                     {
-                                        var stream = await pickedFile.OpenReadAsync();
+                                        using var stream = await pickedFile.OpenReadAsync();
                                         var attachment = await FileUploadHelper.UploadAsync(stream, pickedFile.FileName);
 
                                         // The failure alert and the add are decided separately. An
@@ -1045,6 +1045,13 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                 var videoBytes = mediaStream.Length;
                 // Resumes on the calling (UI) thread, since the bound collection changes below.
                 var attachment = await FileUploadHelper.UploadAsync(mediaStream, model.FileName);
+                // A file the server refused is reported and left out of the post.
+                if (!attachment.Success)
+                {
+                    await UserDialogs.Instance.AlertAsync(attachment.Reason);
+                    return;
+                }
+
                 if (attachment.IsVideo)
                 {
                     // Adds this upload to the weekly video counter, so that the percentage and
