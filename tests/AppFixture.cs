@@ -193,6 +193,24 @@ namespace Ralvavik.Belnetix.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the action while De Regenboog's image limit is 0 MB, lowered since the app read it,
+        /// so the server refuses every image uploaded meanwhile.
+        /// </summary>
+        public async Task WithImagesRefusedAsync(Func<Task> action)
+        {
+            var settings = Store.Tenants.Single(t => t.TenancyName == "regenboog").Settings;
+            settings["App.TenantManagement.ImageUploadLimit"] = "0";
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                settings.Remove("App.TenantManagement.ImageUploadLimit");
+            }
+        }
+
         public bool Saw(string text)
         {
             lock (Printed)

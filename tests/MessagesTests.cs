@@ -167,13 +167,13 @@ namespace Ralvavik.Belnetix.Tests
             await _fixture.Until(() => create.Recipients.Any(r => r.TitlePlusCount == "Groep 3A (1/2)"));
 
             // The school has lowered its image limit since the app read it: the server refuses the image.
-            var school = _fixture.Store.Tenants.Single(t => t.TenancyName == "regenboog");
-            school.Settings["App.TenantManagement.ImageUploadLimit"] = "0";
-            _fixture.Answers.Enqueue("2");
-            _fixture.Answers.Enqueue(image);
-            create.AddImageCommand.Execute(null);
-            await _fixture.Until(() => _fixture.Saw("bos.png is larger than the limit of 0 MB.") && !create.IsBusy);
-            school.Settings.Remove("App.TenantManagement.ImageUploadLimit");
+            await _fixture.WithImagesRefusedAsync(async () =>
+            {
+                _fixture.Answers.Enqueue("2");
+                _fixture.Answers.Enqueue(image);
+                create.AddImageCommand.Execute(null);
+                await _fixture.Until(() => _fixture.Saw("bos.png is larger than the limit of 0 MB.") && !create.IsBusy);
+            });
             Assert.False(create.HasImageAttachments);
 
             _fixture.Answers.Enqueue("2");

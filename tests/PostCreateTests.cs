@@ -80,13 +80,13 @@ namespace Ralvavik.Belnetix.Tests
             post.PostTitle = "Ouderavond";
             post.EditorContent = "Komt u ook?";
             // An image the server refuses, its limit lowered since the page opened, is not added.
-            var school = _fixture.Store.Tenants.Single(t => t.TenancyName == "regenboog");
-            school.Settings["App.TenantManagement.ImageUploadLimit"] = "0";
-            _fixture.Answers.Enqueue("SelectImages");
-            _fixture.Answers.Enqueue(TempFile("groot.png", 64));
-            post.AddMediaCommand.Execute(null);
-            await _fixture.Until(() => _fixture.Saw("groot.png is larger than the limit of 0 MB.") && !post.IsBusy);
-            school.Settings.Remove("App.TenantManagement.ImageUploadLimit");
+            await _fixture.WithImagesRefusedAsync(async () =>
+            {
+                _fixture.Answers.Enqueue("SelectImages");
+                _fixture.Answers.Enqueue(TempFile("groot.png", 64));
+                post.AddMediaCommand.Execute(null);
+                await _fixture.Until(() => _fixture.Saw("groot.png is larger than the limit of 0 MB.") && !post.IsBusy);
+            });
             Assert.False(post.HasMediaAttachments);
             await AddMediaAsync(post, "SelectImages", TempFile("klas.png", 64));
             _fixture.Answers.Enqueue(TempFile("agenda.pdf", 32));
