@@ -275,7 +275,8 @@ namespace Ralvavik.Belnetix.ViewModels.AbsenceReporter
         public override void PageRemoved()
         {
             // Pairs with the subscriptions made in PageAdded. Without this, a removed page would
-            // keep receiving selection results.
+            // keep receiving selection results. PageService calls this once the page can no longer
+            // be reached, and then takes this view model off NavigationService.ViewModels.
             MessagingCenter.Unsubscribe<TreeSelectionModalViewModel, SelectionModalOutputDto>(this, "SelectionChanged");
             MessagingCenter.Unsubscribe<SelectionModalViewModel, SelectionModalOutputDto>(this, "SelectionChanged");
         }
