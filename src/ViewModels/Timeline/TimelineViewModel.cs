@@ -314,7 +314,7 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
             // MessagingCenter callbacks are synchronous, so the async handler is started
             // fire-and-forget with error tracking.
             MessagingCenter.Instance.Subscribe<SelectionModalViewModel, SelectionModalOutputDto>(this, "SelectionChanged",
-                (sender, args) => Ralvavik.Belnetix.Extensions.TaskExtensions.SafeFireAndForgetWithErrorTracking(SelectionModalSelectionChanged(args)));
+                (sender, args) => SelectionModalSelectionChanged(args).SafeFireAndForgetWithErrorTracking());
             MessagingCenter.Instance.SubscribeSafe<MyGroupDetailViewModel>(this, MessagingCenterKeys.GroupNotificationsChanged,
                 async (sender) => await FetchMetaDataAsync());
         }
