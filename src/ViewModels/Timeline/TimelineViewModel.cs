@@ -797,8 +797,8 @@ namespace Ralvavik.Belnetix.ViewModels.Timeline
                             ? L.Localize("RequestDeclinedTitle")
                             : L.Localize("RequestPendingTitle"),
                     Color = x.NotificationType == TimelineGroupNotificationType.RequestDeclined
-                        ? (Color)global::Xamarin.Forms.Application.Current.Resources["DigiRed"]
-                        : (Color)global::Xamarin.Forms.Application.Current.Resources["DigiGreen"],
+                        ? (Color)Application.Current.Resources["DigiRed"]
+                        : (Color)Application.Current.Resources["DigiGreen"],
                 })
                 .ToList();
 
