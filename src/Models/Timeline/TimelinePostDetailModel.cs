@@ -121,9 +121,9 @@ namespace Ralvavik.Belnetix.Models.Timeline
             get
             {
                 if ((MediaCount) >= 3)
-                    return (int)150;
+                    return 150;
                 else if ((MediaCount) > 0)
-                    return (int)250;
+                    return 250;
                 else
                     return 0; 
             }
