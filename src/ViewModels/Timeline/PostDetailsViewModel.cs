@@ -18,7 +18,6 @@ using Ralvavik.Belnetix.Core.Threading;
 using Ralvavik.Belnetix.Helpers;
 using Ralvavik.Belnetix.Localization;
 using Ralvavik.Belnetix.Models.Timeline;
-using Ralvavik.Belnetix.ApiClient;
 using Ralvavik.Belnetix.ViewModels.Base;
 using Ralvavik.Belnetix.Views;
 using Ralvavik.Belnetix.Views.Timeline;
@@ -29,14 +28,12 @@ using FileAccess = PCLStorage.FileAccess;
 using Xamarin.CommunityToolkit.Extensions;
 using Ralvavik.Belnetix.Timeline;
 using Ralvavik.Belnetix.Timeline.Dto;
-using Acr.UserDialogs;
 using Ralvavik.Belnetix.Extensions;
 using Ralvavik.Belnetix.Services.Permission;
 using Ralvavik.Belnetix.Services.Timeline;
 using Command = Xamarin.Forms.Command;
 using Ralvavik.Belnetix.Models.Common;
 using XamarinViewModel = Ralvavik.Belnetix.ViewModels.Base.XamarinViewModel;
-using System.Net;
 using System.IO;
 
 namespace Ralvavik.Belnetix.ViewModels.Timeline
