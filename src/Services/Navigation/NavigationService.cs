@@ -94,7 +94,7 @@ namespace Ralvavik.Belnetix.Services.Navigation
                     // The DigiGreen resource must be defined in the App resources.
                     _pageService.MainPage = new NavigationPage(newPage)
                     {
-                        BarBackgroundColor = (Color)((App)Application.Current).Resources["DigiGreen"],
+                        BarBackgroundColor = (Color)Application.Current.Resources["DigiGreen"],
                         BarTextColor = Color.White
                     };
                 }
@@ -158,7 +158,7 @@ namespace Ralvavik.Belnetix.Services.Navigation
 
                     masterDetailPage.Detail = new NavigationPage(newPage)
                     {
-                        BarBackgroundColor = (Color)((App)Application.Current).Resources["DigiGreen"],
+                        BarBackgroundColor = (Color)Application.Current.Resources["DigiGreen"],
                         BarTextColor = Color.White
                     };
                 }
@@ -183,7 +183,7 @@ namespace Ralvavik.Belnetix.Services.Navigation
         private void AppCenterLog(Page currentPage, Type newType)
         {
             var currentMasterDetailPage = (currentPage as MasterDetailPage);
-            var currentNavigationPage = (currentMasterDetailPage as FlyoutPage)?.Detail as NavigationPage;
+            var currentNavigationPage = currentMasterDetailPage?.Detail as NavigationPage;
             var currentPageInNavigationPage = currentNavigationPage?.CurrentPage;
 
             var properties = new Dictionary<string, string> {
@@ -201,7 +201,7 @@ namespace Ralvavik.Belnetix.Services.Navigation
 
                 // Pops inside the detail stack while it holds more than its root, and only then
                 // pops the main stack.
-                if (currentPage is MasterDetailPage masterDetailPage && (masterDetailPage.Detail as NavigationPage) is NavigationPage navPage)
+                if (currentPage is MasterDetailPage masterDetailPage && masterDetailPage.Detail is NavigationPage navPage)
                 {
 
                     if (navPage.Navigation.NavigationStack.Count > 1)
@@ -214,7 +214,7 @@ namespace Ralvavik.Belnetix.Services.Navigation
                 return await mainNavigationPage.Navigation.PopAsync();
             }
 
-            if (_pageService.MainPage is MasterDetailPage masterDetailPage1 && (masterDetailPage1.Detail as NavigationPage) is NavigationPage navPage1)
+            if (_pageService.MainPage is MasterDetailPage masterDetailPage1 && masterDetailPage1.Detail is NavigationPage navPage1)
             {
                 return await navPage1.Navigation.PopAsync();
             }
