@@ -214,9 +214,9 @@ namespace Ralvavik.Belnetix.Services.Navigation
                 return await mainNavigationPage.Navigation.PopAsync();
             }
 
-            if (_pageService.MainPage is MasterDetailPage masterDetailPage1 && masterDetailPage1.Detail is NavigationPage navPage1)
+            if (_pageService.MainPage is MasterDetailPage mainMasterDetailPage && mainMasterDetailPage.Detail is NavigationPage detailNavPage)
             {
-                return await navPage1.Navigation.PopAsync();
+                return await detailNavPage.Navigation.PopAsync();
             }
 
             return null;
