@@ -159,12 +159,12 @@ namespace Ralvavik.Belnetix.ViewModels.AbsenceReporter
                         {
                             var groupModels = ObjectMapper.Map<IList<AbsenceReporterGroupModel>>(result);
 
-                            foreach (var student in groupModels)
+                            foreach (var group in groupModels)
                             {
                                 // Each group's students are mapped into child models so that
                                 // selection can be tracked per group.
-                                var studentChildrenModels = ObjectMapper.Map<IList<AbsenceReporterChildModel>>(student.Students);
-                                student.Children.AddRange(studentChildrenModels);
+                                var studentChildrenModels = ObjectMapper.Map<IList<AbsenceReporterChildModel>>(group.Students);
+                                group.Children.AddRange(studentChildrenModels);
                             }
 
                             Groups.AddRange(groupModels);
