@@ -315,7 +315,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                 // If storage permission is denied, nothing is downloaded or opened.
                 bool result = await _permissionService.GetDevicePermissions(PermissionEnum.StorageWrite);
 
-                var ext = fileManager.DownloadLocation();
+                var downloadFolder = fileManager.DownloadLocation();
                 if (result)
                 {
                     using WebClient webClient = new WebClient();
@@ -324,7 +324,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                     var extension = "";
 
                     var rootFolder = PCLStorage.FileSystem.Current.LocalStorage;
-                    var appFolder = await rootFolder.CreateFolderAsync(ext, PCLStorage.CreationCollisionOption.OpenIfExists);
+                    var appFolder = await rootFolder.CreateFolderAsync(downloadFolder, PCLStorage.CreationCollisionOption.OpenIfExists);
                     extension = Path.GetExtension(item.Filename);
                     // The name comes from Description plus the extension of Filename. Because of
                     // ReplaceExisting, a later attachment with the same resulting name overwrites
@@ -336,7 +336,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                     {
                         await fileHandler.WriteAsync(bytes, 0, bytes.Length);
                     }
-                    fileManager.OpenFile(ext, fileName);
+                    fileManager.OpenFile(downloadFolder, fileName);
                 }
             });
         }
