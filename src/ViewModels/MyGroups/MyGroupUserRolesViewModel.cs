@@ -117,20 +117,20 @@ namespace Ralvavik.Belnetix.ViewModels.MyGroups
                         // The RelationId values map to checkboxes as follows: 0 is member, 1 is
                         // student, 2 is teacher and 3 is group admin. Any other id is ignored.
                         // Group admin has no Automatic flag.
-                        switch (relation.RelationId)
+                        switch ((UserToGroupRelation)relation.RelationId)
                         {
-                            case 1:
+                            case UserToGroupRelation.Student:
                                 StudentSelected = true;
                                 IsStudentAutomatic = relation.Automatic;
                                 break;
-                            case 0:
+                            case UserToGroupRelation.Member:
                                 MemberSelected = true;
                                 IsMemberAutomatic = relation.Automatic;
                                 break;
-                            case 3:
+                            case UserToGroupRelation.GroupAdmin:
                                 GroupAdminSelected = true;
                                 break;
-                            case 2:
+                            case UserToGroupRelation.Teacher:
                                 TeacherSelected = true;
                                 IsTeacherAutomatic = relation.Automatic;
                                 break;
