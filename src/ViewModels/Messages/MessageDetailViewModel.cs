@@ -21,7 +21,7 @@ using Ralvavik.Belnetix.ViewModels.Base;
 using Ralvavik.Belnetix.Views;
 using Ralvavik.Belnetix.Views.Messages;
 using Xamarin.Forms;
-using EnumerableExtensions = Xamarin.Forms.Internals.EnumerableExtensions;
+using Xamarin.Forms.Internals;
 using ICommand = System.Windows.Input.ICommand;
 
 namespace Ralvavik.Belnetix.ViewModels.Messages
@@ -275,7 +275,7 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
         {
             // Exactly one image is flagged as selected, the tapped one, and the whole image list
             // is passed on.
-            EnumerableExtensions.ForEach(Message.ImagePostAttachments, ipa => ipa.IsSelectedMedia = false);
+            Message.ImagePostAttachments.ForEach(ipa => ipa.IsSelectedMedia = false);
             item.IsSelectedMedia = true;
             await NavigationService.SetDetailPageAsync(typeof(FullScreenImagesView), Message.ImagePostAttachments);
         }
