@@ -558,10 +558,10 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
 
             if (photo != null)
             {
-                var strm = System.IO.File.ReadAllBytes(photo.Path);
+                var photoBytes = System.IO.File.ReadAllBytes(photo.Path);
                 // A fresh GUID name for each shot keeps repeated photos from sharing a file name.
                 var filename = Guid.NewGuid() + ".jpeg";
-                if (strm.Length > _imageUploadLimit)
+                if (photoBytes.Length > _imageUploadLimit)
                 {
                     await UserDialogs.Instance.AlertAsync(L.Localize("AttachmentMaxFileUploadWithoutFileSize", _imageUploadLimitString));
                 }
@@ -571,9 +571,9 @@ namespace Ralvavik.Belnetix.ViewModels.Messages
                     {
                         await UploadImage(new UploadAttachmentModel
                         {
-                            Bytes = strm,
+                            Bytes = photoBytes,
                             FileName = filename,
-                            Type = 1
+                            Type = FileType.Image
                         });
                     });
                 }
