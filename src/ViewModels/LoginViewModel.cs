@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Castle.Core.Internal;
@@ -113,10 +112,10 @@ namespace Ralvavik.Belnetix.ViewModels
 		}
 
 		/// <summary>
-		/// The cast binds the call to Castle's IEnumerable extension. Null or "" is invalid, but
+		/// Castle's IsNullOrEmpty extension: null or "" is invalid, but
 		/// whitespace-only passes, unlike the checks in IsLoginEnabled.
 		/// </summary>
-		public bool IsValidTenancyName => !((IEnumerable)TenancyName).IsNullOrEmpty();
+		public bool IsValidTenancyName => !TenancyName.IsNullOrEmpty();
 
 		public bool IsLoginEnabled => !string.IsNullOrWhiteSpace(UserName) && !string.IsNullOrWhiteSpace(Password);
 
