@@ -270,14 +270,13 @@ namespace Ralvavik.Belnetix.ViewModels
 
 		async Task IsTenantAvailableExecuted(IsTenantAvailableOutput result)
 		{
-			var tenantAvailableResult = result;
 			// TenantName is taken from the result for every state, not only Available.
 			TenantName = result.Name;
-			switch (tenantAvailableResult.State)
+			switch (result.State)
 			{
 				case TenantAvailabilityState.Available:
 					// .Value throws if an Available result has no TenantId.
-					_applicationContext.SetAsTenant(TenancyName, tenantAvailableResult.TenantId.Value);
+					_applicationContext.SetAsTenant(TenancyName, result.TenantId.Value);
 					IsLoginViewVisible = true;
 					IsSecondViewVisible = IsTenancyViewVisible = false;
 					IsStartupViewVisible = false;
