@@ -40,7 +40,7 @@ namespace Ralvavik.Belnetix.ViewModels
         /// <summary>
         /// The navigation parameter is ignored. Each call replaces the whole menu collection.
         /// </summary>
-        public override Task InitializeAsync(object newOrUpdatePost)
+        public override Task InitializeAsync(object navigationData)
         {
             GetMySettingsMenuItems();
             return Task.CompletedTask;

@@ -91,7 +91,7 @@ namespace Ralvavik.Belnetix.ViewModels
 
         }
 
-        public override Task InitializeAsync(object newOrUpdatePost)
+        public override Task InitializeAsync(object navigationData)
         {
             // The setting is in megabytes. A missing setting leaves the string null and parses as
             // "0", so every non-empty image is then rejected. A non-numeric value makes int.Parse
