@@ -32,9 +32,9 @@ namespace Ralvavik.Belnetix.ViewModels
 
         private readonly IProfileAppService _profileAppService;
 
-        public AboutViewModel(IProfileAppService tenantRegistrationAppService)
+        public AboutViewModel(IProfileAppService profileAppService)
         {
-            _profileAppService = tenantRegistrationAppService;
+            _profileAppService = profileAppService;
         }
 
         /// <summary>
