@@ -53,7 +53,7 @@ namespace Ralvavik.Belnetix.ViewModels.Links
 			_linksAppService = linksAppService;
 		}
 
-		public override Task InitializeAsync(object eventId)
+		public override Task InitializeAsync(object linkId)
 		{
 			PageAdded();
 
@@ -61,7 +61,7 @@ namespace Ralvavik.Belnetix.ViewModels.Links
 			{
 				// A null or non-positive id opens an empty form in create mode. A positive id
 				// loads that link for editing.
-				var id = (long?) eventId;
+				var id = (long?) linkId;
 
 				IsEdit = id is > 0;
 
