@@ -292,7 +292,7 @@ namespace Ralvavik.Belnetix.ViewModels
                     {
                         Bytes = bytes,
                         FileName = filename,
-                        Type = 1
+                        Type = FileType.Image
                     });
                 }
             }
