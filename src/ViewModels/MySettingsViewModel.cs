@@ -192,10 +192,10 @@ public class MySettingsViewModel : XamarinViewModel
             if (privacyFeature.Value == "true")
             {
                 // Anchored to ChangePasswordView, so the privacy item lands directly after it.
-                var menItem = MySettingsMenuItems.IndexOf(
+                var index = MySettingsMenuItems.IndexOf(
                     MySettingsMenuItems.First(i => i.ViewType == typeof(ChangePasswordView)));
 
-                MySettingsMenuItems.Insert(menItem + 1,
+                MySettingsMenuItems.Insert(index + 1,
                     new MySettingsModel
                     {
                         Title = L.Localize("MyPrivacySettings"),
