@@ -130,9 +130,8 @@ namespace Ralvavik.Belnetix.ViewModels.Organizations
                     }
                     else
                     {
-                        var temp = new ObservableRangeCollection<ComboboxItemDto>(result);
                         // Adds the whole batch with one Add notification instead of one per item.
-                        SearchOrganizations.AddRange(temp, NotifyCollectionChangedAction.Add);
+                        SearchOrganizations.AddRange(result, NotifyCollectionChangedAction.Add);
                     }
 
                     RaisePropertyChanged(() => SearchOrganizations);
