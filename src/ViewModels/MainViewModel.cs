@@ -357,7 +357,7 @@ namespace Ralvavik.Belnetix.ViewModels
             else
             {
                 var bytearray = File.ReadAllBytes(photo.Path);
-                await OnCropCompleted(bytearray, global::System.IO.Path.GetFileName(photo.Path));
+                await OnCropCompleted(bytearray, Path.GetFileName(photo.Path));
             }
         }
 
