@@ -76,13 +76,18 @@ namespace Ralvavik.Belnetix.Tests
             list.SearchQuery = topic;
             await _fixture.Run(list.SearchCommand);
 
-            // The server is still busy with the next page when the user pulls the list down.
+            // The user pulls the list down while the next page is on its way, and the page arrives
+            // before the refresh: the server answers the waiting page and holds the refresh back.
             await _fixture.Store.Lock.WaitAsync();
             var paging = _fixture.Run(list.ItemAppearingCommand);
             await Task.Delay(500);
-            var refresh = _fixture.Run(list.RefreshCommand);
             _fixture.Store.Lock.Release();
-            await Task.WhenAll(paging, refresh);
+            var pageAnswered = _fixture.Store.Lock.WaitAsync();
+            var refresh = _fixture.Run(list.RefreshCommand);
+            await pageAnswered;
+            await paging;
+            _fixture.Store.Lock.Release();
+            await refresh;
 
             Assert.Equal(messages.AsEnumerable().Reverse().Take(10).Select(m => m.Title), list.Posts.Select(p => p.Title));
         }
