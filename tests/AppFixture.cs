@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.AspNetCore.Builder;
@@ -39,6 +41,7 @@ namespace Ralvavik.Belnetix.Tests
     {
         private WebApplication _server;
         private string _dataFolder;
+        private readonly TaskCompletionSource<bool> _closed = new TaskCompletionSource<bool>();
 
         public Store Store { get; private set; }
 
@@ -58,6 +61,16 @@ namespace Ralvavik.Belnetix.Tests
 
             _dataFolder = Path.Combine(Path.GetTempPath(), "belnetix-tests-" + Guid.NewGuid().ToString("N"));
             PhonePlatform.Init(_dataFolder);
+
+            // The app runs on one main thread, as on the phone and in the host; the tests hand
+            // their taps to it and look at the screen there.
+            var loopStarted = new TaskCompletionSource<bool>();
+            new Thread(() => MainLoop.Run(() =>
+            {
+                loopStarted.SetResult(true);
+                return _closed.Task;
+            })) { IsBackground = true }.Start();
+            await loopStarted.Task;
             ApiUrlConfig.BaseUrl = url;
             Screen.Print = line =>
             {
@@ -75,6 +88,7 @@ namespace Ralvavik.Belnetix.Tests
 
         public async Task DisposeAsync()
         {
+            _closed.SetResult(true);
             await _server.StopAsync();
             Directory.Delete(_dataFolder, true);
         }
@@ -87,7 +101,7 @@ namespace Ralvavik.Belnetix.Tests
                 File.Delete(Path.Combine(_dataFolder, "properties.json"));
             }
 
-            var app = new App();
+            var app = OnMainThread(() => new App());
 
             // The pages of the app started before are gone with it, as on a phone that closes the
             // app, even those a test went past without looking at them.
@@ -107,12 +121,12 @@ namespace Ralvavik.Belnetix.Tests
 
             Printed.Clear();
             Answers.Clear();
-            await app.StartAsync();
+            await OnMainThreadAsync(app.StartAsync);
             return app;
         }
 
         /// <summary>The page the user sees.</summary>
-        public Page Top => TextScreen.TopPage();
+        public Page Top => OnMainThread(TextScreen.TopPage);
 
         public T ViewModel<T>() where T : class
         {
@@ -122,18 +136,69 @@ namespace Ralvavik.Belnetix.Tests
         /// <summary>Runs a command as a tap would, and waits until it is done.</summary>
         public Task Run(ICommand command, object parameter = null)
         {
-            return ((AsyncCommandWithErrorTracking)command).ExecuteAsync(parameter);
+            return OnMainThreadAsync(() => ((AsyncCommandWithErrorTracking)command).ExecuteAsync(parameter));
         }
 
-        /// <summary>Waits up to ten seconds for what the app does in the background.</summary>
+        /// <summary>
+        /// Waits up to ten seconds for what the app does in the background, looking each time the
+        /// app has been quiet for a moment, as the host does before it shows the screen.
+        /// </summary>
         public async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            var loop = MainLoop.Current;
+            var end = DateTime.UtcNow.AddSeconds(10);
+            do
             {
-                await Task.Delay(50);
+                await Task.Delay(20);
+                while (DateTime.UtcNow < end && (loop.Pending > 0 || Screen.Loading || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(100)))
+                {
+                    await Task.Delay(20);
+                }
+            }
+            while (!OnMainThread(condition) && DateTime.UtcNow < end);
+
+            Assert.True(OnMainThread(condition), "the app did not get there in time");
+        }
+
+        private static T OnMainThread<T>(Func<T> work)
+        {
+            var result = default(T);
+            Exception error = null;
+            MainLoop.Current.Send(_ =>
+            {
+                try
+                {
+                    result = work();
+                }
+                catch (Exception exception)
+                {
+                    error = exception;
+                }
+            }, null);
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Throw(error);
             }
 
-            Assert.True(condition(), "the app did not get there in time");
+            return result;
+        }
+
+        private static Task OnMainThreadAsync(Func<Task> work)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            MainLoop.Current.Post(async _ =>
+            {
+                try
+                {
+                    await work();
+                    done.SetResult(true);
+                }
+                catch (Exception exception)
+                {
+                    done.SetException(exception);
+                }
+            }, null);
+            return done.Task;
         }
 
         /// <summary>Signs in through the login screen as the user would.</summary>
