@@ -149,11 +149,11 @@ namespace Ralvavik.Belnetix.Tests
             var end = DateTime.UtcNow.AddSeconds(10);
             do
             {
-                await Task.Delay(20);
-                while (DateTime.UtcNow < end && (loop.Pending > 0 || Screen.Loading || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(100)))
+                do
                 {
                     await Task.Delay(20);
                 }
+                while (DateTime.UtcNow < end && !TextScreen.IsQuiet(loop, TimeSpan.FromMilliseconds(100)));
             }
             while (!OnMainThread(condition) && DateTime.UtcNow < end);
 

@@ -91,9 +91,14 @@ namespace StandIn.Platform
                 {
                     await Task.Delay(100);
                 }
-                while (_answer == null && (Application.Current?.MainPage == null || (loop != null
-                    && (loop.Pending > 0 || DateTime.UtcNow - loop.LastWork < TimeSpan.FromMilliseconds(400) || Screen.Loading))));
+                while (_answer == null && (Application.Current?.MainPage == null || (loop != null && !IsQuiet(loop, TimeSpan.FromMilliseconds(400)))));
             });
+        }
+
+        /// <summary>True when the loop has had no work for the spell and no loading is shown.</summary>
+        public static bool IsQuiet(MainLoop loop, TimeSpan spell)
+        {
+            return loop.Pending == 0 && DateTime.UtcNow - loop.LastWork >= spell && !Screen.Loading;
         }
 
         private async Task HandleAsync(string line)
